@@ -1,0 +1,10 @@
+namespace MiveVik.WpfCommon.Utils.Extensions
+{
+    /// <summary>
+    /// Declares no members.
+    /// </summary>
+    public class EnumExtensions
+    {
+
+    }
+}

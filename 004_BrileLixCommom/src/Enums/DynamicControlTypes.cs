@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+
+namespace BrileLix.Commom.Enums
+{
+    /// <summary>
+    /// 动态控件类型
+    /// </summary>
+    public enum DynamicControlTypes
+    {
+        /// <summary>
+        /// Values are not consecutive; numbers that are already stored or sent elsewhere must stay
+        /// fixed when members are added.
+        /// </summary>
+        Text = 1,//单行文本框
+        TextArea = 2,//多行文本框
+        Radio = 5,//单选按钮
+        Checkbox = 10,//复选框
+        Select = 15,//下拉框
+        MultiSelect = 16,//下拉多选框
+        TextSelect = 17,//文本选择框
+        Switch = 20,//Switch开关
+        List = 21,//列表框
+        ListText = 22,//列表文本框
+    }
+}
