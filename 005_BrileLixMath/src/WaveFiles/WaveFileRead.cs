@@ -69,9 +69,8 @@ namespace BrileLix.Math.WaveFiles
                 reader.ReadInt16();
                 reader.ReadInt16();
                 reader.ReadInt32();
-                // The loop below reads dataCount floats, so a byte count stored here makes it ask
-                // for four times as many values as the data holds.
-                dataCount = dataBytes;
+                // The loop below reads dataCount floats, four bytes each.
+                dataCount = dataBytes / 4;
                 // Sample rate is the inverse of the time step; a step of 1e-6 s gives 1,000,000,
                 // which is a multiple of 100 and kept as is, while a step of 3e-6 s gives
                 // 333,333.3, then 333,334.3 after the +1, floored to 333,334.

@@ -32,6 +32,9 @@ namespace BrileLix.Math.Common.Utility
                 case FileType.WFM:
                     dicFiles = readDir.GetFiles("*.wfm");
                     break;
+                case FileType.TXT:
+                    dicFiles = readDir.GetFiles("*.txt");
+                    break;
                 // Any other FileType falls back to .csv files.
                 default:
                     dicFiles = readDir.GetFiles("*.csv");

@@ -56,7 +56,7 @@ namespace BrileLix.Math.Common.Utility
                     // reaches.
                     sampleWaveData.Add((float)sourcesWave[i]);     //第一个点保留
                 }
-                else if (i == sourcesLen - 1)
+                else if (i == targetLength - 1)
                 {
                     sampleWaveData.Add((float)sourcesWave[sourcesLen - 1]);    //最后一个点保留
                 }
@@ -208,7 +208,7 @@ namespace BrileLix.Math.Common.Utility
             if (maxValueDetect <= maxValue)
                 return waveDatas;
             // The array passed in is changed in place and also returned.
-            var rate = (maxValue - offset) / (maxValueDetect - offset);
+            var rate = (maxValue - offset) / maxValueDetect;
             for (int i = 0; i < waveDatas.Length; i++)
             {
                 waveDatas[i] =(float)((waveDatas[i] - offset) * rate + offset);
