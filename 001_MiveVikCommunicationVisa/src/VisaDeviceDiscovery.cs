@@ -109,9 +109,9 @@ namespace MiveVik.Communication.Visa
 
                 // Slot 0 already holds the first match, so filling starts at index 1.
                 int i = 1;
-                // Decrementing count on every pass bounds the writes; the call that reads past the
-                // last match fails and ends the loop.
-                while (count-- > 0 && Visa.viFindNext(vi, instrDescriptor) == 0)
+                // Decrementing count before each pass bounds the writes to the count-1 matches
+                // left after the first.
+                while (--count > 0 && Visa.viFindNext(vi, instrDescriptor) == 0)
                 {
                     resources[i++] = instrDescriptor.ToString();
                 }
