@@ -46,7 +46,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                 ParameterType = typeof(double),
                 DefaultValue = 1.0,
                 ControlType = Commom.Enums.DynamicControlTypes.Double,
-                OptionType = WaveServiceBase.Enums.ParamOptionTypeEm.Base,
+                OptionType = WaveServiceBase.Enums.ParamOptionTypeEm.ParamBase,
                 ParamUnit = "Vpp"
             });
 
@@ -60,7 +60,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                 ControlType = Commom.Enums.DynamicControlTypes.Double,
                 DefaultValue = 0.0,
                 ParamUnit = "Vdc",
-                OptionType = WaveServiceBase.Enums.ParamOptionTypeEm.Base
+                OptionType = WaveServiceBase.Enums.ParamOptionTypeEm.ParamBase
             });
 
             // SampleRate is added only if it is not already in the list, to avoid adding it twice.
@@ -77,7 +77,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                     ParameterType = typeof(double),
                     DefaultValue = 10000000,
                     ControlType = Commom.Enums.DynamicControlTypes.Double,
-                    OptionType = WaveServiceBase.Enums.ParamOptionTypeEm.Base,
+                    OptionType = WaveServiceBase.Enums.ParamOptionTypeEm.ParamBase,
                     AffectedParametes = new List<string> { "HPulseTime", "LPulseTime" }
                 });
             }
@@ -160,7 +160,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
             double sampleRate = 0;
             // Each required value must be read successfully. The first one that fails ends
             // generation with its own message.
-            if (!TryGetParamValueByKey("SampleRate", ref sampleRate))
+            if (!TryGetParamValueByKey(waveParamsIn, "SampleRate", out sampleRate))
             {
                 generateResult.IsSeccess = false;
                 // The Chinese message is chosen whenever the language string contains "cn".
@@ -170,28 +170,28 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
             }
 
             double amp = 0;
-            if (!TryGetParamValueByKey("Amplitude", ref amp))
+            if (!TryGetParamValueByKey(waveParamsIn, "Amplitude", out amp))
             {
                 generateResult.IsSeccess = false;
                 generateResult.ErrMsg = language.Contains("cn") ? Resource.Amplitude_Get_Failed_cn : Resource.Amplitude_Get_Failed_en;
                 return generateResult;
             }
             double offset = 0;
-            if (!TryGetParamValueByKey("Offset", ref offset))
+            if (!TryGetParamValueByKey(waveParamsIn, "Offset", out offset))
             {
                 generateResult.IsSeccess = false;
                 generateResult.ErrMsg = language.Contains("cn") ? Resource.Offset_Get_Failed_cn : Resource.Offset_Get_Failed_en;
                 return generateResult;
             }
             int pulseNum = 0;
-            if (!TryGetParamValueByKey("PulseNUM", ref pulseNum))
+            if (!TryGetParamValueByKey(waveParamsIn, "PulseNUM", out pulseNum))
             {
                 generateResult.IsSeccess = false;
                 generateResult.ErrMsg = language.Contains("cn") ? Resource.MPulse_Number_Get_Failed_cn : Resource.MPulse_Number_Get_Failed_en;
                 return generateResult;
             }
             double delayTime = 0;
-            if (!TryGetParamValueByKey("DelayTime", ref delayTime))
+            if (!TryGetParamValueByKey(waveParamsIn, "DelayTime", out delayTime))
             {
                 generateResult.IsSeccess = false;
                 generateResult.ErrMsg = language.Contains("cn") ? Resource.MPulse_Delay_Get_Failed_cn : Resource.MPulse_Delay_Get_Failed_en;
@@ -200,7 +200,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
 
             double[] hpulseTimes = new double[pulseNum];
             var orgHpulseTimes = new double[] { };
-            if (!TryGetParamValueByKey<double[]>("HPulseTime", ref orgHpulseTimes))
+            if (!TryGetParamValueByKey<double[]>(waveParamsIn, "HPulseTime", out orgHpulseTimes))
             {
                 generateResult.IsSeccess = false;
                 generateResult.ErrMsg = language.Contains("cn") ? Resource.MPulse_HPulse_Get_Failed_cn : Resource.MPulse_HPulse_Get_Failed_en;
@@ -227,7 +227,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
 
             double[] lpulseTimes = new double[pulseNum];
             var orgLpulseTimes = new double[] { };
-            if (!TryGetParamValueByKey<double[]>("LPulseTime", ref orgLpulseTimes))
+            if (!TryGetParamValueByKey<double[]>(waveParamsIn, "LPulseTime", out orgLpulseTimes))
             {
                 generateResult.IsSeccess = false;
                 generateResult.ErrMsg = language.Contains("cn") ? Resource.MPulse_LPulse_Get_Failed_cn : Resource.MPulse_LPulse_Get_Failed_en;
@@ -392,11 +392,11 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
             double minTime = 10;
             double maxTime = 0.00001;
             // The shortest allowed width is one sample period, and the longest total is one period
-            // times WaveSize. At 10 MHz with WaveSize 4096 that gives 1e-7 s and 4.096e-4 s. If
-            // WaveSize is missing or unparsable, totalNum stays 0 and maxTime becomes 0.
+            // times Points. At 10 MHz with Points 4096 that gives 1e-7 s and 4.096e-4 s. If
+            // Points is missing or unparsable, totalNum stays 0 and maxTime becomes 0.
             minTime = 1.0 / sampleRate;
             long totalNum = 0;
-            if (waveParamsIn.TryGetValue("WaveSize", out var waveSizeO))
+            if (waveParamsIn.TryGetValue("Points", out var waveSizeO))
             {
                 long.TryParse(waveSizeO.ToString(), out totalNum);
             }

@@ -205,7 +205,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
             double sampleRate = 0;
             // Every read passes true as the last argument, and any failure returns a localized
             // message at once. Later parameters are not read after the first failure.
-            if (!this.TryGetParamValueByKey(waveParamsIn, "SampleRate", ref sampleRate, true))
+            if (!this.TryGetParamValueByKey(waveParamsIn, "SampleRate", out sampleRate, true))
             {
                 result.IsSeccess = false;
                 // Any language string that contains "cn" selects the Chinese resource; every other
@@ -214,14 +214,14 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                 return result;
             }
             int bPS = 0;
-            if (!this.TryGetParamValueByKey(waveParamsIn, "BPS", ref bPS, true))
+            if (!this.TryGetParamValueByKey(waveParamsIn, "BPS", out bPS, true))
             {
                 result.IsSeccess = false;
                 result.ErrMsg = language.Contains("cn") ? Resource.RS232_BPS_Get_Failed_cn : Resource.RS232_BPS_Get_Failed_en;
                 return result;
             }
             var amplitude = 0d;
-            if (!this.TryGetParamValueByKey(waveParamsIn, "Amplitude", ref amplitude, true))
+            if (!this.TryGetParamValueByKey(waveParamsIn, "Amplitude", out amplitude, true))
             {
                 result.IsSeccess = false;
                 result.ErrMsg = language.Contains("cn") ? Resource.Amplitude_Get_Failed_cn : Resource.Amplitude_Get_Failed_en;
@@ -229,42 +229,42 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
             }
 
             double offset = 0d;
-            if (!this.TryGetParamValueByKey(waveParamsIn, "Offset", ref offset, true))
+            if (!this.TryGetParamValueByKey(waveParamsIn, "Offset", out offset, true))
             {
                 result.IsSeccess = false;
                 result.ErrMsg = language.Contains("cn") ? Resource.Offset_Get_Failed_cn : Resource.Offset_Get_Failed_en;
                 return result;
             }
             int dataLen = 0;
-            if (!this.TryGetParamValueByKey(waveParamsIn, "DataLen", ref dataLen, true))
+            if (!this.TryGetParamValueByKey(waveParamsIn, "DataLen", out dataLen, true))
             {
                 result.IsSeccess = false;
                 result.ErrMsg = language.Contains("cn") ? Resource.RS232_Data_Len_Get_Failed_cn : Resource.RS232_Data_Len_Get_Failed_en;
                 return result;
             }
             int verify = 0;
-            if (!this.TryGetParamValueByKey(waveParamsIn, "Verify", ref verify, true))
+            if (!this.TryGetParamValueByKey(waveParamsIn, "Verify", out verify, true))
             {
                 result.IsSeccess = false;
                 result.ErrMsg = language.Contains("cn") ? Resource.RS232_Verify_Get_Failed_cn : Resource.RS232_Verify_Get_Failed_en;
                 return result;
             }
             var stopLen = 0d;
-            if (!this.TryGetParamValueByKey(waveParamsIn, "StopLen", ref stopLen, true))
+            if (!this.TryGetParamValueByKey(waveParamsIn, "StopLen", out stopLen, true))
             {
                 result.IsSeccess = false;
                 result.ErrMsg = language.Contains("cn") ? Resource.RS232_Stop_Get_Failed_cn : Resource.RS232_Stop_Get_Failed_en;
                 return result;
             }
             int endian = 0;
-            if (!this.TryGetParamValueByKey(waveParamsIn, "Endian", ref endian, true))
+            if (!this.TryGetParamValueByKey(waveParamsIn, "Endian", out endian, true))
             {
                 result.IsSeccess = false;
                 result.ErrMsg = language.Contains("cn") ? Resource.RS232_Endian_Get_Failed_cn : Resource.RS232_Endian_Get_Failed_en;
                 return result;
             }
             string dataStr = "";
-            if (!this.TryGetParamValueByKey(waveParamsIn, "Data", ref dataStr, true))
+            if (!this.TryGetParamValueByKey(waveParamsIn, "Data", out dataStr, true))
             {
                 result.IsSeccess = false;
                 result.ErrMsg = language.Contains("cn") ? Resource.RS232_Data_Get_Failed_cn : Resource.RS232_Data_Get_Failed_en;

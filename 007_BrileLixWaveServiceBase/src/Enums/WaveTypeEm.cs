@@ -13,6 +13,11 @@ namespace BrileLix.WaveServiceBase.Enums
         /// <summary>
         /// 可选波形
         /// </summary>
-        Option = 1
+        Option = 1,
+
+        /// <summary>
+        /// 正弦波
+        /// </summary>
+        Sin = 2
     }
 }

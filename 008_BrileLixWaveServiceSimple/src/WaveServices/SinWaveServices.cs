@@ -51,7 +51,7 @@ namespace BrileLix.WaveServiceSimple.WaveServices
                     ParameterDescCn = "相位",
                     ParameterDescEn = "Phase",
                     IsRequired = false,
-                    ControlType = DynamicControlTypes.Number,
+                    ControlType = DynamicControlTypes.InputNumber,
                     OptionType = ParamOptionTypeEm.Continuity,
                     ParamUnit = "°",
                     DefaultValue = 0d // Default value 0
