@@ -1,0 +1,43 @@
+// Stand-in for Fluent.Ribbon's Button and ToggleButton as plain WPF buttons. The button shows its
+// header as its content; the icons are held, not drawn.
+using System.Windows;
+using System.Windows.Data;
+
+namespace Fluent
+{
+    public class Button : System.Windows.Controls.Button
+    {
+        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register(nameof(Header), typeof(object), typeof(Button));
+
+        public static readonly DependencyProperty IconProperty = DependencyProperty.Register(nameof(Icon), typeof(object), typeof(Button));
+
+        public static readonly DependencyProperty LargeIconProperty = DependencyProperty.Register(nameof(LargeIcon), typeof(object), typeof(Button));
+
+        public Button()
+        {
+            this.SetBinding(ContentProperty, new Binding(nameof(Header)) { Source = this });
+        }
+
+        public object Header
+        {
+            get { return GetValue(HeaderProperty); }
+            set { SetValue(HeaderProperty, value); }
+        }
+
+        public object Icon
+        {
+            get { return GetValue(IconProperty); }
+            set { SetValue(IconProperty, value); }
+        }
+
+        public object LargeIcon
+        {
+            get { return GetValue(LargeIconProperty); }
+            set { SetValue(LargeIconProperty, value); }
+        }
+    }
+
+    public class ToggleButton : System.Windows.Controls.Primitives.ToggleButton
+    {
+    }
+}
