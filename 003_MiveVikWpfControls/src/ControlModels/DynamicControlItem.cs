@@ -171,7 +171,7 @@ namespace MiveVik.WpfControls.ControlModels
                     });
                 }
                 ObservableCollection<DataSourceItem> tempGroupIndexList = new ObservableCollection<DataSourceItem>();
-                tempGroupIndexList.Add(tempGroupIndexs);
+                tempGroupIndexs.ForEach(tempGroupIndexList.Add);
                 GroupIndexs = tempGroupIndexList;
                 if (tempIndex == null)
                 {
@@ -246,7 +246,7 @@ namespace MiveVik.WpfControls.ControlModels
             }
             if (GroupValues.Count > count)
             {
-                GroupValues.RemoveAt(count - 1);
+                GroupValues.RemoveRange(count, GroupValues.Count - count);
             }
             else
             {

@@ -21,5 +21,10 @@ namespace BrileLix.Commom.Enums
         Switch = 20,//Switch开关
         List = 21,//列表框
         ListText = 22,//列表文本框
+        Edit = 30,//编辑框
+        String = 31,//字符串
+        Password = 32,//密码框
+        MultiGroupBoxes = 33,//多组框
+        InputGroupBoxes = 34,//输入组框
     }
 }
