@@ -20,7 +20,9 @@ namespace Prism.Commands
 
         public bool CanExecute(object parameter) => true;
 
-        public void Execute(object parameter) => _executeMethod();
+        public void Execute() => _executeMethod();
+
+        void ICommand.Execute(object parameter) => Execute();
     }
 
     /// <summary>

@@ -13,6 +13,7 @@ namespace Prism.Services.Dialogs
         None,
         OK,
         Cancel,
+        Abort,
         No
     }
 

@@ -43,6 +43,14 @@ namespace Prism.Events
             }
         }
 
+        public void Unsubscribe(Action<TPayload> subscriber)
+        {
+            lock (_subscribers)
+            {
+                _subscribers.Remove(subscriber);
+            }
+        }
+
         public bool Contains(Action<TPayload> subscriber)
         {
             lock (_subscribers)
