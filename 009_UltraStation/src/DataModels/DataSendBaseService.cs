@@ -318,7 +318,7 @@ namespace UltraStation.DataModels
                 command = command.Replace("<channel>", instrumentCommandParam.Channel);
                 command = command.Replace("<n>", instrumentCommandParam.Channel);
                 command = command.Replace("<frequency>", instrumentCommandParam.Frequency.ToString());
-                command = command.Replace("<srate>", instrumentCommandParam.Frequency.ToString());
+                command = command.Replace("<srate>", instrumentCommandParam.SampleRate.ToString());
                 command = command.Replace("<amplitude>", instrumentCommandParam.Amplitude.ToString());
                 if (!instrumentCommandParam.IsOutput)
                 {

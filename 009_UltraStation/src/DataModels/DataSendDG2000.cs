@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using UltraStation.Enums;
+using UltraStation.DataModels.Enums;
 
 namespace UltraStation.DataModels
 {

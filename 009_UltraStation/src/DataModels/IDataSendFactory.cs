@@ -34,7 +34,7 @@ namespace UltraStation.DataModels
                 return;
 
            // 遍历获取所有继承 IDataSendService 的对应发生器对象
-            var senderList = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a=>a.GetTypes().Where(t=>t.GetInterfaces().Contains(typeof(IDataSendService)))).ToList();
+            var senderList = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a=>LoadableTypes(a).Where(t=>t.GetInterfaces().Contains(typeof(IDataSendService)))).ToList();
             if(senderList != null)
             {  
                 foreach (var item in senderList)
@@ -47,6 +47,22 @@ namespace UltraStation.DataModels
                         senders.Add(new SenderRegistInfo() { SenderType = item, SenderIns = ts.GetInsType() });
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// The types of an assembly that load. A type whose base cannot be loaded (a WPF type
+        /// where WPF is absent) is left out instead of hiding every sender.
+        /// </summary>
+        private static IEnumerable<Type> LoadableTypes(System.Reflection.Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (System.Reflection.ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
             }
         }
 

@@ -5,6 +5,11 @@ using System.Linq;
 namespace UltraStation.UserControls
 {
     /// <summary>
+    /// Called by LinearAxisWithEnd before each zoom at centre.
+    /// </summary>
+    public delegate void LinearAxisZoomHandler();
+
+    /// <summary>
     /// Linear axis that always puts a major tick and label on AbsoluteMaximum once the view reaches
     /// that end.
     /// </summary>

@@ -1,6 +1,6 @@
 using Fluent;
 using Prism.Unity;
-using MiveVik.Common;
+using MiveVik.WpfCommon;
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows;
@@ -14,7 +14,7 @@ using NLog;
 using Color = System.Windows.Media.Color;
 using Brushes = System.Windows.Media.Brushes;
 using UltraStation.ViewModels;
-using UltraStation.Util;
+using UltraStation.Common;
 using System.Security.Cryptography;
 
 namespace UltraStation.Views
