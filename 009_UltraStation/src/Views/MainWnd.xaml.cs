@@ -107,6 +107,18 @@ namespace UltraStation.Views
             Environment.Exit(0);
         }
 
+        /// <summary>
+        /// A tab switch pulls the new page's tool state into the ribbon. Selection changes that
+        /// bubble up from controls inside a page are not tab switches.
+        /// </summary>
+        private void WavePagesRegion_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.OriginalSource == sender && this.DataContext is MainWndViewModel vm)
+            {
+                vm.OpenPageChanegeCommand.Execute();
+            }
+        }
+
         private void MainWnd_KeyDown(object sender, KeyEventArgs e)
         {
             try
