@@ -1717,6 +1717,20 @@ namespace UltraStation.ViewModels
             return waveItem.DataContext as OxyWaveItemViewModel;
         }
 
+        /// <summary>
+        /// Makes the page of fileId the active tab, so that the save code of the close paths,
+        /// which works on CurrentPageModel, saves that page.
+        /// </summary>
+        private void ActivatePage(string fileId)
+        {
+            IRegion wavePagesRegion = _regionManager.Regions["WavePagesRegion"];
+            object view = wavePagesRegion.Views.FirstOrDefault(s => s is OxyWaveItem page && page.DataContext is OxyWaveItemViewModel model && model.PageId == fileId);
+            if (view != null)
+            {
+                wavePagesRegion.Activate(view);
+            }
+        }
+
         public bool CheckOpenMathOperation
         {
             get { return _checkOpenMathOperation; }
@@ -2497,6 +2511,7 @@ namespace UltraStation.ViewModels
                 IsNeedSave = 2;
                 if (assertShowSaveConfirmDialog)
                 {
+                    ActivatePage(waveItem.FileId);
                     SaveFileDialogViewModel confirmFileModel = new SaveFileDialogViewModel()
                     {
                         Title = ConfirmDialogTitle,
@@ -3901,14 +3916,18 @@ namespace UltraStation.ViewModels
         {
             #region 保存逻辑
             // Prompts for each unsaved page in turn. Cancel stops the loop with IsNeedSave left at
-            // 2.
+            // 2; with no prompt, or none cancelled, it is not 2 and the window may close.
             try
             {
+                IsNeedSave = 1;
                 foreach (var wavePage in WavePages)
                 {
                     bool assertShowSaveConfirmDialog = AssertShowSaveConfirmDialog(wavePage);
                     if (assertShowSaveConfirmDialog)
                     {
+                        // Defaults to cancel, as for one tab; the page is shown while asked about.
+                        IsNeedSave = 2;
+                        ActivatePage(wavePage.FileId);
                         SaveFileDialogViewModel confirmFileModel = new SaveFileDialogViewModel()
                         {
                             Title = ConfirmDialogTitle,
@@ -3928,8 +3947,8 @@ namespace UltraStation.ViewModels
                             {
                                 WaveItemModel currentWavePage = null;
 
-                                // Saving acts on the active page, not on the page in this loop
-                                // iteration.
+                                // Saving acts on the active page, which is this loop
+                                // iteration's page (made active above).
                                 if (CurrentPageModel == null)
                                 {
                                     IsNeedSave = 2;
@@ -3981,6 +4000,7 @@ namespace UltraStation.ViewModels
 									});
 									if (isCancel)
 									{
+										IsNeedSave = 2;
 										return;
 									}
 									currentWavePage.IsSaveFileHeader = isSaveFileHeader;
