@@ -39,5 +39,17 @@ namespace Fluent
 
     public class ToggleButton : System.Windows.Controls.Primitives.ToggleButton
     {
+        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register(nameof(Header), typeof(object), typeof(ToggleButton));
+
+        public ToggleButton()
+        {
+            this.SetBinding(ContentProperty, new Binding(nameof(Header)) { Source = this });
+        }
+
+        public object Header
+        {
+            get { return GetValue(HeaderProperty); }
+            set { SetValue(HeaderProperty, value); }
+        }
     }
 }
