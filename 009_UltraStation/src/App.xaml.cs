@@ -4,7 +4,6 @@ using System.Windows;
 using UltraStation.DataModels;
 using UltraStation.Services;
 using UltraStation.ViewModels;
-using UltraStation.Views;
 using UltraStation.Views.Dialogs;
 
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
@@ -29,12 +28,13 @@ namespace UltraStation
 
         protected override Window CreateShell()
         {
-            return Container.Resolve<MainWnd>();
+            // The shell MainWnd comes in with the page editor that it shows (issue 8); until then
+            // the start ends in an empty window.
+            return new Window() { Title = "UltraStation" };
         }
 
         protected override void RegisterTypes(IContainerRegistry containerRegistry)
         {
-            containerRegistry.RegisterForNavigation<OxyWaveItem>("OxyWaveItem");
             containerRegistry.RegisterDialog<AlertDialog, AlertDialogViewModel>("AlertDialog");
             containerRegistry.RegisterDialog<ConfirmDialog, ConfirmDialogViewModel>("ConfirmDialog");
             containerRegistry.RegisterDialog<SaveFileDialog, SaveFileDialogViewModel>("SaveFileDialog");

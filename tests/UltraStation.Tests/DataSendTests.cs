@@ -7,8 +7,11 @@ namespace UltraStation.Tests
 {
     /// <summary>
     /// Sender registration, the embedded instrument table, and a download through the VISA
-    /// stand-in to the stand-in instrument on 127.0.0.1.
+    /// stand-in to the stand-in instrument on 127.0.0.1. Run apart from the other VISA tests:
+    /// run beside them, their queries time out.
     /// </summary>
+    [CollectionDefinition(nameof(DataSendTests), DisableParallelization = true)]
+    [Collection(nameof(DataSendTests))]
     public class DataSendTests
     {
         private static readonly Type[] Senders =
