@@ -36,6 +36,7 @@ namespace Prism.Regions
         IEnumerable<object> Views { get; }
         IEnumerable<object> ActiveViews { get; }
         void Remove(object view);
+        void Activate(object view);
         void Deactivate(object view);
     }
 
