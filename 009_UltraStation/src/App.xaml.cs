@@ -44,6 +44,8 @@ namespace UltraStation
             containerRegistry.RegisterDialog<AboutView, AboutViewModel>("AboutView");
             containerRegistry.RegisterDialog<AddInstruments, AddInstrumentsViewModel>("AddInstruments");
             containerRegistry.RegisterDialog<Settings, SettingsViewModel>("Settings");
+            containerRegistry.RegisterDialog<MathOperation, MathOperationViewModel>("MathOperation");
+            containerRegistry.RegisterDialog<FormulaEditor, FormulaEditorViewModel>("FormulaEditor");
         }
     }
 }
