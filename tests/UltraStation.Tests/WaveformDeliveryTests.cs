@@ -14,8 +14,10 @@ namespace UltraStation.Tests
 {
     /// <summary>
     /// The "WaveformDelivery" view model over AddedInstrumentsInfo.ini, the instrument table and
-    /// the senders, sending to stand-ins on 127.0.0.1.
+    /// the senders, sending to stand-ins on 127.0.0.1; run apart from the other VISA tests with
+    /// DataSendTests.
     /// </summary>
+    [Collection(nameof(DataSendTests))]
     public class WaveformDeliveryTests : IDisposable
     {
         private static readonly string AddedPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AddedInstrumentsInfo.ini");
