@@ -44,6 +44,7 @@ namespace UltraStation
             containerRegistry.RegisterDialog<AboutView, AboutViewModel>("AboutView");
             containerRegistry.RegisterDialog<AddInstruments, AddInstrumentsViewModel>("AddInstruments");
             containerRegistry.RegisterDialog<Settings, SettingsViewModel>("Settings");
+            containerRegistry.RegisterDialog<StandardWave, StandardWaveViewModel>("StandardWave");
         }
     }
 }

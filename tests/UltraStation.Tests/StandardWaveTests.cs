@@ -35,7 +35,7 @@ namespace UltraStation.Tests
         {
             IDialogResult result = null;
             viewModel.RequestClose += r => result = r;
-            viewModel.OkCommand.Execute(null);
+            viewModel.OkCommand.Execute();
             if (result == null)
             {
                 return null;
