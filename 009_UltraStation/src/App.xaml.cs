@@ -45,6 +45,7 @@ namespace UltraStation
             containerRegistry.RegisterDialog<AddInstruments, AddInstrumentsViewModel>("AddInstruments");
             containerRegistry.RegisterDialog<Settings, SettingsViewModel>("Settings");
             containerRegistry.RegisterDialog<StandardWave, StandardWaveViewModel>("StandardWave");
+            containerRegistry.RegisterDialog<WaveformDelivery, WaveformDeliveryViewModel>("WaveformDelivery");
         }
     }
 }
