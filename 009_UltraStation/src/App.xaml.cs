@@ -46,6 +46,7 @@ namespace UltraStation
             containerRegistry.RegisterDialog<Settings, SettingsViewModel>("Settings");
             containerRegistry.RegisterDialog<MathOperation, MathOperationViewModel>("MathOperation");
             containerRegistry.RegisterDialog<FormulaEditor, FormulaEditorViewModel>("FormulaEditor");
+            containerRegistry.RegisterDialog<StandardWave, StandardWaveViewModel>("StandardWave");
             containerRegistry.RegisterDialog<WaveformDelivery, WaveformDeliveryViewModel>("WaveformDelivery");
         }
     }
