@@ -2,7 +2,8 @@
 // generator reached as TCPIP0::127.0.0.1::<Port>::SOCKET. It answers "*IDN?" with the identity
 // it is given and "*OPC?" with 1, leaves every other query unanswered, and records every
 // command (newline-terminated) and every definite-length block (#<digits><length><bytes>) it
-// receives; in the recorded command a block stands as its header.
+// receives; in the recorded command a block stands as its header. The listener and each
+// connection block on their own threads, so a busy thread pool cannot leave a query unanswered.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -24,7 +25,7 @@ namespace UltraStation.Stubs.Instrument
             this.identity = identity;
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            Task.Run(Accept);
+            Task.Factory.StartNew(Accept, TaskCreationOptions.LongRunning);
         }
 
         public void Dispose()
@@ -47,7 +48,7 @@ namespace UltraStation.Stubs.Instrument
                     {
                         clients.Add(client);
                     }
-                    Task.Run(() => Serve(client));
+                    Task.Factory.StartNew(() => Serve(client), TaskCreationOptions.LongRunning);
                 }
             }
             catch (SocketException)

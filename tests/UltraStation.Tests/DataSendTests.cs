@@ -7,10 +7,9 @@ namespace UltraStation.Tests
 {
     /// <summary>
     /// Sender registration, the embedded instrument table, and a download through the VISA
-    /// stand-in to the stand-in instrument on 127.0.0.1. Run apart from the other VISA tests:
-    /// run beside them, their queries time out.
+    /// stand-in to the stand-in instrument on 127.0.0.1. One collection with WaveformDeliveryTests:
+    /// both fill IDataSendFactory's static sender list, which the program fills once.
     /// </summary>
-    [CollectionDefinition(nameof(DataSendTests), DisableParallelization = true)]
     [Collection(nameof(DataSendTests))]
     public class DataSendTests
     {

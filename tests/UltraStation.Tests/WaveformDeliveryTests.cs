@@ -14,8 +14,7 @@ namespace UltraStation.Tests
 {
     /// <summary>
     /// The "WaveformDelivery" view model over AddedInstrumentsInfo.ini, the instrument table and
-    /// the senders, sending to stand-ins on 127.0.0.1; run apart from the other VISA tests with
-    /// DataSendTests.
+    /// the senders, sending to stand-ins on 127.0.0.1; in DataSendTests' collection (the sender list).
     /// </summary>
     [Collection(nameof(DataSendTests))]
     public class WaveformDeliveryTests : IDisposable
