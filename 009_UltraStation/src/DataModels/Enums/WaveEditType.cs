@@ -1,0 +1,11 @@
+namespace UltraStation.DataModels.Enums
+{
+    /// <summary>
+    /// How new points enter a page: inserted at X1, or written over the points there.
+    /// </summary>
+    public enum WaveEditType
+    {
+        Insert,
+        Cover
+    }
+}
