@@ -236,6 +236,9 @@ namespace UltraStation.ViewModels
             _redoEdits.Clear();
             _userPointSeries.Points.Clear();
             var datas = Datas ?? new List<float>();
+            // 新页面的选区为整个波形
+            X1Point = 0;
+            X2Point = Math.Max(datas.Count - 1, 0);
             _y1Value = datas.Count > 0 ? datas.Max() : 0;
             _y2Value = datas.Count > 0 ? datas.Min() : 0;
             _xAxis.Reset();
@@ -462,6 +465,8 @@ namespace UltraStation.ViewModels
             PublishXPoint(1);
             PublishXPoint(2);
             RaisePropertyChanged(nameof(OverviewStartXString));
+            // X轴标题随类型改变
+            ReloadLanguageSource();
         }
 
         public XAxisType GetXAxisType() => _xAxisType;
