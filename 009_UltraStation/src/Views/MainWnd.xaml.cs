@@ -1,6 +1,6 @@
 using Fluent;
 using Prism.Unity;
-using MiveVik.Common;
+using MiveVik.WpfCommon;
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows;
@@ -14,7 +14,7 @@ using NLog;
 using Color = System.Windows.Media.Color;
 using Brushes = System.Windows.Media.Brushes;
 using UltraStation.ViewModels;
-using UltraStation.Util;
+using UltraStation.Common;
 using System.Security.Cryptography;
 
 namespace UltraStation.Views
@@ -105,6 +105,18 @@ namespace UltraStation.Views
             // Ends the whole process rather than only this window, so any other open windows or
             // non-background threads cannot keep the application alive after the close button.
             Environment.Exit(0);
+        }
+
+        /// <summary>
+        /// A tab switch pulls the new page's tool state into the ribbon. Selection changes that
+        /// bubble up from controls inside a page are not tab switches.
+        /// </summary>
+        private void WavePagesRegion_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.OriginalSource == sender && this.DataContext is MainWndViewModel vm)
+            {
+                vm.OpenPageChanegeCommand.Execute();
+            }
         }
 
         private void MainWnd_KeyDown(object sender, KeyEventArgs e)
