@@ -4,6 +4,7 @@ using System.Windows;
 using UltraStation.DataModels;
 using UltraStation.Services;
 using UltraStation.ViewModels;
+using UltraStation.Views;
 using UltraStation.Views.Dialogs;
 
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
@@ -28,13 +29,12 @@ namespace UltraStation
 
         protected override Window CreateShell()
         {
-            // The shell MainWnd comes in with the page editor that it shows (issue 8); until then
-            // the start ends in an empty window.
-            return new Window() { Title = "UltraStation" };
+            return Container.Resolve<MainWnd>();
         }
 
         protected override void RegisterTypes(IContainerRegistry containerRegistry)
         {
+            containerRegistry.RegisterForNavigation<OxyWaveItem>("OxyWaveItem");
             containerRegistry.RegisterDialog<AlertDialog, AlertDialogViewModel>("AlertDialog");
             containerRegistry.RegisterDialog<ConfirmDialog, ConfirmDialogViewModel>("ConfirmDialog");
             containerRegistry.RegisterDialog<SaveFileDialog, SaveFileDialogViewModel>("SaveFileDialog");
