@@ -11,7 +11,9 @@ namespace UltraStation.Tests
 {
     /// <summary>
     /// The page editor's edits on the page's points in WavePointPool, each undone and redone.
+    /// They run apart from the VISA tests, whose stand-in instrument answers within a timeout.
     /// </summary>
+    [Collection(nameof(DataSendTests))]
     public class PageEditorTests
     {
         private static readonly float[] Wave = { 0, 1, 2, 3, 4 };
