@@ -1,5 +1,5 @@
 // Stand-in for Fluent.Ribbon's Button and ToggleButton as plain WPF buttons. The button shows its
-// header as its content; the icons are held, not drawn.
+// header as its content.
 using System.Windows;
 using System.Windows.Data;
 
@@ -8,10 +8,6 @@ namespace Fluent
     public class Button : System.Windows.Controls.Button
     {
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register(nameof(Header), typeof(object), typeof(Button));
-
-        public static readonly DependencyProperty IconProperty = DependencyProperty.Register(nameof(Icon), typeof(object), typeof(Button));
-
-        public static readonly DependencyProperty LargeIconProperty = DependencyProperty.Register(nameof(LargeIcon), typeof(object), typeof(Button));
 
         public Button()
         {
@@ -22,18 +18,6 @@ namespace Fluent
         {
             get { return GetValue(HeaderProperty); }
             set { SetValue(HeaderProperty, value); }
-        }
-
-        public object Icon
-        {
-            get { return GetValue(IconProperty); }
-            set { SetValue(IconProperty, value); }
-        }
-
-        public object LargeIcon
-        {
-            get { return GetValue(LargeIconProperty); }
-            set { SetValue(LargeIconProperty, value); }
         }
     }
 
