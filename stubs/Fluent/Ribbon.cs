@@ -30,12 +30,12 @@ namespace Fluent
         }
 
         /// <summary>
-        /// The first ribbon tab, not the menu, is shown at start.
+        /// The first ribbon tab, not the menu, is shown at start, unless the backstage is open.
         /// </summary>
         protected override void OnInitialized(EventArgs e)
         {
             base.OnInitialized(e);
-            if (this.Menu != null && this.Items.Count > 1)
+            if (this.Menu != null && this.Items.Count > 1 && !(this.Menu is Backstage backstage && backstage.IsOpen))
             {
                 this.SelectedIndex = 1;
             }

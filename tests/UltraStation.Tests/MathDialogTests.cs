@@ -14,7 +14,7 @@ namespace UltraStation.Tests
             Assert.Equal(expected, MathOperationViewModel.Calculate(operation, new List<float> { 1, 2, 3 }, new List<float> { 4, 5 }));
         }
 
-        private static (FormulaEditorViewModel, List<IDialogResult>) OpenFormulaEditor(string formula)
+        private static (FormulaEditorViewModel, List<IDialogResult>) OpenFormulaEditor(string formula, double sampleRate = 2.0)
         {
             var vm = new FormulaEditorViewModel();
             var results = new List<IDialogResult>();
@@ -24,7 +24,7 @@ namespace UltraStation.Tests
             param.Add("absX", 4);
             param.Add("amplitude", 2.0);
             param.Add("offset", 0.0);
-            param.Add("sampleRate", 2.0);
+            param.Add("sampleRate", sampleRate);
             vm.OnDialogOpened(param);
             vm.Formula = formula;
             vm.CloseCommand.Execute("OK");
@@ -40,6 +40,13 @@ namespace UltraStation.Tests
             Assert.Equal(new List<float> { 1, 2, 3, 4 }, result.Parameters.GetValue<List<float>>("waveData"));
             Assert.Equal("page1", result.Parameters.GetValue<string>("fileId"));
             Assert.Equal(string.Empty, vm.ErrorMsg);
+        }
+
+        [Fact]
+        public void FormulaEditor_PageWithoutSampleRate_TakesThePointIndexAsX()
+        {
+            var (_, results) = OpenFormulaEditor("2*x+1", 0);
+            Assert.Equal(new List<float> { 1, 3, 5, 7 }, Assert.Single(results).Parameters.GetValue<List<float>>("waveData"));
         }
 
         [Theory]

@@ -73,7 +73,8 @@ namespace UltraStation.ViewModels
         }
 
         /// <summary>
-        /// Evaluates the formula for x = i / sampleRate, i from 0 to absX - 1. A formula that does
+        /// Evaluates the formula for x = i / sampleRate (x = i when the page has no sample rate, as a
+        /// file without a header), i from 0 to absX - 1. A formula that does
         /// not parse, or a point it cannot evaluate, gives null and the error to show.
         /// </summary>
         private List<float> Calculate()
@@ -86,7 +87,7 @@ namespace UltraStation.ViewModels
                 {
                     for (int i = 0; i < _absX; i++)
                     {
-                        Object value = FormulaCalculation.Evaluate(i / _sampleRate, expression);
+                        Object value = FormulaCalculation.Evaluate(_sampleRate > 0 ? i / _sampleRate : i, expression);
                         if (value == null)
                         {
                             break;
