@@ -1,9 +1,9 @@
 using BrileLix.Math.Algorithms;
 using OxyPlot;
 using Prism.Commands;
-using Prism.Mvvm;
 using Prism.Services.Dialogs;
 using System.Collections.ObjectModel;
+using UltraStation.ViewModels.Base;
 
 namespace UltraStation.ViewModels
 {
@@ -11,7 +11,7 @@ namespace UltraStation.ViewModels
     /// View model of the "FormulaEditor" dialog: a formula in x gives one point for each of the
     /// page's absX points, x being the point's time at the page's sample rate.
     /// </summary>
-    public class FormulaEditorViewModel : BindableBase, IDialogAware
+    public class FormulaEditorViewModel : DialogViewModelBase
     {
         private string _fileId;
         private int _absX;
@@ -20,9 +20,10 @@ namespace UltraStation.ViewModels
         private double _sampleRate;
         private List<float> _waveData;
 
-        public string Title => "Formula";
-
-        public event Action<IDialogResult> RequestClose;
+        public FormulaEditorViewModel()
+        {
+            Title = "Formula";
+        }
 
         private string _formula = string.Empty;
         public string Formula
@@ -52,16 +53,7 @@ namespace UltraStation.ViewModels
             set { SetProperty(ref _previewPoints, value); }
         }
 
-        public bool CanCloseDialog()
-        {
-            return true;
-        }
-
-        public void OnDialogClosed()
-        {
-        }
-
-        public void OnDialogOpened(IDialogParameters parameters)
+        public override void OnDialogOpened(IDialogParameters parameters)
         {
             parameters.TryGetValue("fileId", out _fileId);
             parameters.TryGetValue("absX", out _absX);
@@ -123,15 +115,11 @@ namespace UltraStation.ViewModels
         /// OK answers the formula's points for the page; a formula that gives none keeps the dialog
         /// open with its error. Cancel answers nothing.
         /// </summary>
-        private DelegateCommand<string> _closeCommand;
-        public DelegateCommand<string> CloseCommand =>
-            _closeCommand ?? (_closeCommand = new DelegateCommand<string>(CloseCommandHandler));
-
-        private void CloseCommandHandler(string button)
+        protected override void Close(ButtonResult result)
         {
-            if (button != "OK")
+            if (result != ButtonResult.OK)
             {
-                RequestClose?.Invoke(new DialogResult(ButtonResult.Cancel));
+                base.Close(ButtonResult.Cancel);
                 return;
             }
             _waveData = Calculate();
@@ -142,7 +130,7 @@ namespace UltraStation.ViewModels
             IDialogParameters param = new DialogParameters();
             param.Add("waveData", _waveData);
             param.Add("fileId", _fileId);
-            RequestClose?.Invoke(new DialogResult(ButtonResult.OK, param));
+            Close(new DialogResult(ButtonResult.OK, param));
         }
     }
 }

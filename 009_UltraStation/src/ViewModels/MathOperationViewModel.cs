@@ -1,11 +1,11 @@
 using OxyPlot;
 using Prism.Commands;
-using Prism.Mvvm;
 using Prism.Services.Dialogs;
 using System.Collections.ObjectModel;
 using System.Windows;
 using UltraStation.DataModels;
 using UltraStation.Events.EventDatas;
+using UltraStation.ViewModels.Base;
 
 namespace UltraStation.ViewModels
 {
@@ -13,7 +13,7 @@ namespace UltraStation.ViewModels
     /// View model of the "MathOperation" dialog: MathTitle names the operation; the dialog service
     /// opens the dialog that makes the second wave.
     /// </summary>
-    public class MathOperationViewModel : BindableBase, IDialogAware
+    public class MathOperationViewModel : DialogViewModelBase
     {
         private readonly IDialogService _dialogService;
 
@@ -24,7 +24,7 @@ namespace UltraStation.ViewModels
             set
             {
                 SetProperty(ref _mathTitle, value);
-                RaisePropertyChanged(nameof(Title));
+                Title = value;
             }
         }
 
@@ -32,10 +32,6 @@ namespace UltraStation.ViewModels
         {
             _dialogService = dialogService;
         }
-
-        public string Title => MathTitle;
-
-        public event Action<IDialogResult> RequestClose;
 
         private string _fileId;
         private double _amplitude;
@@ -57,16 +53,7 @@ namespace UltraStation.ViewModels
             set { SetProperty(ref _previewPoints, value); }
         }
 
-        public bool CanCloseDialog()
-        {
-            return true;
-        }
-
-        public void OnDialogClosed()
-        {
-        }
-
-        public void OnDialogOpened(IDialogParameters parameters)
+        public override void OnDialogOpened(IDialogParameters parameters)
         {
             if (parameters.TryGetValue("viewModel", out MathOperationViewModel model) && model != null)
             {
@@ -154,15 +141,11 @@ namespace UltraStation.ViewModels
         /// OK answers the combined points for the page once a second wave was made; Cancel answers
         /// nothing.
         /// </summary>
-        private DelegateCommand<string> _closeCommand;
-        public DelegateCommand<string> CloseCommand =>
-            _closeCommand ?? (_closeCommand = new DelegateCommand<string>(CloseCommandHandler));
-
-        private void CloseCommandHandler(string button)
+        protected override void Close(ButtonResult result)
         {
-            if (button != "OK")
+            if (result != ButtonResult.OK)
             {
-                RequestClose?.Invoke(new DialogResult(ButtonResult.Cancel));
+                base.Close(ButtonResult.Cancel);
                 return;
             }
             if (_waveData == null)
@@ -172,7 +155,7 @@ namespace UltraStation.ViewModels
             IDialogParameters param = new DialogParameters();
             param.Add("waveData", _waveData);
             param.Add("fileId", _fileId);
-            RequestClose?.Invoke(new DialogResult(ButtonResult.OK, param));
+            Close(new DialogResult(ButtonResult.OK, param));
         }
     }
 }
