@@ -2019,6 +2019,7 @@ namespace UltraStation.ViewModels
                 WriteWaveFile(fileName, outWaveFileData, isSaveFileHeader);
                 WavePointPool.GetInstance().SetEditFlag(CurrentPageModel.PageId, false);
                 currentWavePage.FilePath = fileName;
+                currentWavePage.IsSaveFileHeader = isSaveFileHeader;
                 currentWavePage.FileName = selectedFileName;
                 // The pool key, the tab's FileId and the page's PageId all move to the new path
                 // together. If any one of them changes alone, the lookups by PageId stop finding
