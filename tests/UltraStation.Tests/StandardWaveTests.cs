@@ -87,6 +87,19 @@ namespace UltraStation.Tests
         }
 
         [Fact]
+        public void ADependentErrorClearsOnceItsFieldIsCorrected()
+        {
+            // RS232's baud rate is checked against a sample rate not yet given.
+            var viewModel = Open("RS232", new StandardWaveParam { IsNewPage = true });
+            Enter(viewModel, "BPS", "9600");
+            Assert.NotEqual("", viewModel.ErrorMessage);
+
+            Enter(viewModel, "SampleRate", "1e6");
+            Assert.Equal("", viewModel.ErrorMessage);
+            Assert.NotNull(Ok(viewModel));
+        }
+
+        [Fact]
         public void InsertKeepsToTheRoomLeftAndAnswersForThePage()
         {
             // Insert passes no wave type: the first service's form is shown.
@@ -100,6 +113,16 @@ namespace UltraStation.Tests
             Assert.Equal("page1", waveData.FileId);
             Assert.False(waveData.IsNewPage);
             Assert.Equal(500, waveData.WavePoints.Count);
+        }
+
+        [Fact]
+        public void RS232LongerThanTheRoomLeftIsRefused()
+        {
+            // RS232 has no Points to keep to the room: its generated length is checked on OK.
+            var viewModel = Open("RS232", new StandardWaveParam { PageId = "page1", MinXToEnd = 100 }, true);
+            Enter(viewModel, "SampleRate", "1e6");
+            Assert.Null(Ok(viewModel));
+            Assert.Equal("Points must not exceed 100", viewModel.ErrorMessage);
         }
 
         [Fact]
@@ -123,6 +146,16 @@ namespace UltraStation.Tests
             Enter(viewModel, "HPulseTime", "1e-3", 2);
             Assert.StartsWith("High pulse width", viewModel.ErrorMessage);
             Assert.Null(Ok(viewModel));
+        }
+
+        [Fact]
+        public void NewMPulseWithAChangedPulseCountGivesAWave()
+        {
+            // A new page has no room to keep to: three default pulses of 100 + 100 points.
+            var viewModel = Open("MPulse", new StandardWaveParam { IsNewPage = true });
+            Enter(viewModel, "PulseNUM", "3");
+            Assert.Equal("", viewModel.ErrorMessage);
+            Assert.Equal(600, Ok(viewModel).WaveLength);
         }
     }
 }

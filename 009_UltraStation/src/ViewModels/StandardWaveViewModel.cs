@@ -113,8 +113,8 @@ namespace UltraStation.ViewModels
         }
 
         /// <summary>
-        /// The form's change handler: keeps the value, follows list counts, checks the value with
-        /// the service and redraws the preview.
+        /// The form's change handler: keeps the value, follows list counts, checks the value and
+        /// again each other key still in error with the service, and redraws the preview.
         /// </summary>
         public void OnParamChanged(string key, string value, ref string valid, int groupIndex, bool skipPreview)
         {
@@ -142,6 +142,10 @@ namespace UltraStation.ViewModels
                 }
             }
             Check(key);
+            foreach (var errorKey in _errors.Keys.Where(k => k != key).ToList())
+            {
+                Check(errorKey);
+            }
             if (!skipPreview)
             {
                 Preview();
@@ -293,10 +297,11 @@ namespace UltraStation.ViewModels
                     waveParams[p.ParameterKey] = ToType(_values[p.ParameterKey], p.ParameterType);
                 }
             }
-            // MPulse lists no Points, yet checks its widths against the page's room.
-            if (_isInsert && !waveParams.ContainsKey("Points"))
+            // MPulse lists no Points, yet checks its widths against the page's room; a new wave has
+            // no room to keep to.
+            if (!waveParams.ContainsKey("Points"))
             {
-                waveParams["Points"] = _waveParam.MinXToEnd;
+                waveParams["Points"] = _isInsert ? _waveParam.MinXToEnd : int.MaxValue;
             }
             return waveParams;
         }
@@ -344,6 +349,12 @@ namespace UltraStation.ViewModels
             if (!result.IsSeccess || result.WavePoints == null)
             {
                 ErrorMessage = result.ErrMsg;
+                return;
+            }
+            // RS232 and MPulse list no Points: their generated length keeps to the room left.
+            if (_isInsert && _waveParam.MinXToEnd > 0 && result.WavePoints.Length > _waveParam.MinXToEnd)
+            {
+                ErrorMessage = string.Format(IsCn ? "{0}不能大于 {1}" : "{0} must not exceed {1}", IsCn ? "点数" : "Points", _waveParam.MinXToEnd);
                 return;
             }
             var waveData = new WavePointsSendData
