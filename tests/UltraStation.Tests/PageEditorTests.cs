@@ -1,3 +1,4 @@
+using OxyPlot;
 using Prism.Events;
 using Prism.Regions;
 using UltraStation.Common;
@@ -65,10 +66,22 @@ namespace UltraStation.Tests
         [Fact]
         public void CoverAtX1_OverwritesAndExtendsPastTheEnd()
         {
-            SetMarkers(3, 0);
+            SetMarkers(3, 4);
             _page.SetWaveEditType(WaveEditType.Cover);
             _page.WavePointInsert(new List<float> { 7, 8, 9 });
             AssertEditUndoRedo(Wave, new float[] { 0, 1, 2, 7, 8, 9 });
+        }
+
+        /// <summary>
+        /// A math result covers the section it was taken from, though X2 is before X1.
+        /// </summary>
+        [Fact]
+        public void MathResultWithX2BeforeX1_CoversTheSection()
+        {
+            SetMarkers(3, 1);
+            _page.SetWaveEditType(WaveEditType.Cover);
+            _page.WavePointInsert(new List<float> { 7, 8, 9 });
+            AssertEditUndoRedo(Wave, new float[] { 0, 7, 8, 9, 4 });
         }
 
         [Fact]
@@ -107,6 +120,27 @@ namespace UltraStation.Tests
             Assert.Equal(4, _page.X1Point);
             Assert.Equal("4", _page.X1Position);
             Assert.Equal(new[] { "4", "4" }, sent.Select(s => s.NewXPoint));
+        }
+
+        [Fact]
+        public void ClearThatShortensTheWave_SendsTheMovedMarkers()
+        {
+            SetMarkers(3, 4);
+            var sent = new List<XPointUpdateEventData>();
+            _events.GetEvent<XPointUpdateEvent>().Subscribe(sent.Add);
+            _page.ClearWavePoints();
+            Assert.Equal(new[] { "1:2", "2:2" }, sent.Select(s => $"{s.CheckedX}:{s.NewXPoint}"));
+        }
+
+        [Fact]
+        public void ZoomIn_HalvesTheViewAroundTheCheckedMarker()
+        {
+            // The plot view updates the model when it draws the page.
+            ((IPlotModel)_page.MainPlotModel).Update(true);
+            SetMarkers(1, 4);
+            _page.MainViewZoomInOrOut("ZoomIn");
+            var axis = _page.MainPlotModel.Axes[0];
+            Assert.Equal((0.0, 2.0), (axis.ActualMinimum, axis.ActualMaximum));
         }
     }
 }

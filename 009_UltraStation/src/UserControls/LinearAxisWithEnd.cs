@@ -5,9 +5,9 @@ using System.Linq;
 namespace UltraStation.UserControls
 {
     /// <summary>
-    /// Called by LinearAxisWithEnd before each zoom at centre.
+    /// Called by LinearAxisWithEnd at each zoom at centre; gives the value to zoom around.
     /// </summary>
-    public delegate void LinearAxisZoomHandler();
+    public delegate double LinearAxisZoomHandler();
 
     /// <summary>
     /// Linear axis that always puts a major tick and label on AbsoluteMaximum once the view reaches
@@ -47,15 +47,20 @@ namespace UltraStation.UserControls
 
         public override void ZoomAtCenter(double factor) 
         {
+            double center = (ActualMinimum + ActualMaximum) / 2;
             try
             {
-                // The handler runs before the zoom, and any exception from it is ignored so the
-                // zoom still happens.
+                // The handler gives the centre, and any exception from it is ignored so the
+                // zoom still happens, at the view's centre.
                 if (ZoomHandler != null)
-                    ZoomHandler();
+                    center = ZoomHandler();
             }
             catch (System.Exception) { }  
-            base.ZoomAtCenter(factor); 
+            // The span divided by factor around the centre, moved (not cut) inside the absolute
+            // range; taken from the view, not from the transform of the last render.
+            double span = (ActualMaximum - ActualMinimum) / factor;
+            double min = Math.Max(Math.Min(center - span / 2, AbsoluteMaximum - span), AbsoluteMinimum);
+            Zoom(min, min + span);
         }
     }
 }

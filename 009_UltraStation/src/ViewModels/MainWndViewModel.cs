@@ -788,6 +788,8 @@ namespace UltraStation.ViewModels
                 }
                 SetEditTypeToCurrentPage(waveEditType);
                 SendEditTypeToCurrentPage();
+                // A click on the active option unchecks its button; the ribbon is told again.
+                RaisePropertyChanged(currentEditType == WaveEditType.Cover ? nameof(EditCoverChecked) : nameof(EditInsertChecked));
             }
             catch (Exception ex)
             {
@@ -1312,6 +1314,8 @@ namespace UltraStation.ViewModels
                 }
                 CurrentXAxisIcon = ResourcesTool.GetInstance().GetResourcesString(resourcesKey, "");
                 CurrentPageModel?.SetMainViewXAxisType(CurrentXAxisType);
+                // A click on the active option unchecks its button; the ribbon is told again.
+                RaisePropertyChanged(XAxisTimerChecked ? nameof(XAxisTimerChecked) : nameof(XAxisPointChecked));
             }
             catch (Exception ex)
             {
@@ -1427,6 +1431,8 @@ namespace UltraStation.ViewModels
 
                 }
                 GridsCheckedIcon = ResourcesTool.GetInstance().GetResourcesString(resourcesKey, "");
+                // A click on the active option unchecks its button; the ribbon is told again.
+                RaisePropertyChanged(IsGridsShow ? nameof(GridsShowChecked) : nameof(GridsHiddenchecked));
 
                 if (CurrentPage != null && CurrentPageModel != null)
                 {
@@ -1477,6 +1483,8 @@ namespace UltraStation.ViewModels
 
                 }
                 PointLinkIcon = ResourcesTool.GetInstance().GetResourcesString(resourcesKey, "");
+                // A click on the active option unchecks its button; the ribbon is told again.
+                RaisePropertyChanged(IsLineShow ? nameof(IsLineShowChecked) : nameof(IsLinehiddenChecked));
                 if (CurrentPage != null && CurrentPageModel != null)
                 {
                     CurrentPageModel.SetPointLink(IsLineShow);

@@ -187,14 +187,14 @@ namespace UltraStation.ViewModels
         }
 
         /// <summary>
-        /// 待插入点位：新点插入或覆盖的起点X1
+        /// 待插入点位：新点插入或覆盖的起点，X1与X2中较小者
         /// </summary>
-        public int MInX => X1Point;
+        public int MInX => Math.Min(X1Point, X2Point);
 
         /// <summary>
-        /// X1到终点的点数
+        /// MInX到终点的点数
         /// </summary>
-        public int MinXToEnd => Math.Max(PointsCount - X1Point, 0);
+        public int MinXToEnd => Math.Max(PointsCount - MInX, 0);
 
         /// <summary>
         /// X1与X2之间（含两端）的点数
@@ -370,7 +370,7 @@ namespace UltraStation.ViewModels
 
         /// <summary>
         /// After the points change: the page size, the X limits, the Y range, the markers kept on
-        /// the wave, the plot and the overview.
+        /// the wave (a moved marker is sent to the ribbon), the plot and the overview.
         /// </summary>
         private void AfterPointsChanged()
         {
@@ -389,9 +389,18 @@ namespace UltraStation.ViewModels
             _yAxis.Minimum = min - margin;
             _yAxis.Maximum = max + margin;
 
+            int x1 = X1Point, x2 = X2Point;
             X1Point = Math.Clamp(X1Point, 0, Math.Max(count - 1, 0));
             X2Point = Math.Clamp(X2Point, 0, Math.Max(count - 1, 0));
             RefreshMarkers();
+            if (X1Point != x1)
+            {
+                PublishXPoint(1);
+            }
+            if (X2Point != x2)
+            {
+                PublishXPoint(2);
+            }
 
             RefreshWave();
             float[] array = datas.ToArray();
@@ -638,7 +647,7 @@ namespace UltraStation.ViewModels
         public WaveDrawType GetWaveDrawType() => _waveDrawType;
 
         /// <summary>
-        /// 在X1处按当前编辑模式插入或覆盖新点；覆盖超出终点的部分接在末尾
+        /// 在MInX处按当前编辑模式插入或覆盖新点；覆盖超出终点的部分接在末尾
         /// </summary>
         public void WavePointInsert(List<float> wavePoints)
         {
@@ -647,7 +656,7 @@ namespace UltraStation.ViewModels
             {
                 return;
             }
-            int start = Math.Clamp(X1Point, 0, datas.Count);
+            int start = Math.Clamp(MInX, 0, datas.Count);
             int removeCount = _waveEditType == WaveEditType.Cover ? Math.Min(wavePoints.Count, datas.Count - start) : 0;
             ReplaceSection(start, removeCount, wavePoints);
         }
@@ -1001,14 +1010,11 @@ namespace UltraStation.ViewModels
         public bool IsZoomOutBeyondCriticalValue => ViewSpan * 2 >= WholeSpan;
 
         /// <summary>
-        /// Centres the view on the checked marker; runs before a button zoom so the marker stays
-        /// in view.
+        /// The checked marker, the centre of a button zoom, so the marker stays in view.
         /// </summary>
-        private void CenterOnCheckedX()
+        private double CenterOnCheckedX()
         {
-            double half = ViewSpan / 2;
-            double x = _checkedX == 1 ? X1Point : X2Point;
-            _xAxis.Zoom(x - half, x + half);
+            return _checkedX == 1 ? X1Point : X2Point;
         }
 
         public void MainViewZoomInOrOut(string zoomType)
