@@ -245,8 +245,16 @@ namespace UltraStation.ViewModels
                 && (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) || value > limit))
             {
                 string label = IsCn ? Param(key).ParameterDescCn : Param(key).ParameterDescEn;
-                SetError(key, string.Format(IsCn ? "{0}不能大于 {1}" : "{0} must not exceed {1}", label, limit));
+                SetError(key, ExceedsMessage(label, limit));
             }
+        }
+
+        /// <summary>
+        /// The message of a value past the page's room or limit.
+        /// </summary>
+        private string ExceedsMessage(string label, double limit)
+        {
+            return string.Format(IsCn ? "{0}不能大于 {1}" : "{0} must not exceed {1}", label, limit);
         }
 
         private void SetError(string key, string message)
@@ -354,7 +362,7 @@ namespace UltraStation.ViewModels
             // RS232 and MPulse list no Points: their generated length keeps to the room left.
             if (_isInsert && _waveParam.MinXToEnd > 0 && result.WavePoints.Length > _waveParam.MinXToEnd)
             {
-                ErrorMessage = string.Format(IsCn ? "{0}不能大于 {1}" : "{0} must not exceed {1}", IsCn ? "点数" : "Points", _waveParam.MinXToEnd);
+                ErrorMessage = ExceedsMessage(IsCn ? "点数" : "Points", _waveParam.MinXToEnd);
                 return;
             }
             var waveData = new WavePointsSendData
