@@ -1,3 +1,4 @@
+using System.Globalization;
 using BrileLix.Math.Algorithms;
 using BrileLix.Math.Common.DataModels;
 using BrileLix.Math.Common.Enums;
@@ -8,6 +9,16 @@ namespace UltraStation.Tests
 {
     public class MathTests
     {
+        /// <summary>
+        /// A culture whose decimal separator is a comma.
+        /// </summary>
+        internal static CultureInfo CommaDecimalCulture()
+        {
+            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.NumberFormat.NumberDecimalSeparator = ",";
+            return culture;
+        }
+
         private static Stack<object> Postfix(string formula)
         {
             var tokens = new Stack<object>();
@@ -48,6 +59,15 @@ namespace UltraStation.Tests
             Assert.Null(FormulaCalculation.Evaluate(1, tokens));
             Assert.Throws<Exception>(() => FormulaCalculation.Evaluate(-1, Postfix("sqrt(x)")));
             Assert.Throws<Exception>(() => FormulaCalculation.Evaluate(1, Postfix("y+1")));
+            // A minus straight after another operator leaves "*" one operand short.
+            Assert.Null(FormulaCalculation.Evaluate(1, Postfix("2*-3")));
+        }
+
+        [Fact]
+        public void Formula_NullFindOptSearchesEveryOperator()
+        {
+            Assert.Equal(1, FormulaUtil.FindOperator("2+sin(x)", null));
+            Assert.Equal(5, FormulaUtil.FindOperator("2+sin(x)", "("));
         }
 
         [Theory]
@@ -65,6 +85,8 @@ namespace UltraStation.Tests
             var read = new Dictionary<string, Func<string, WaveFileData>> { [".csv"] = WaveFileRead.ReadDataFromCSV,
                 [".txt"] = WaveFileRead.ReadDataFromTXT, [".raf"] = WaveFileRead.ReadDataFromRAF, [".arb"] = WaveFileRead.ReadDataFromARB };
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ext);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CommaDecimalCulture();
             try
             {
                 write[ext](path, new WaveFileData { Head = head, Datas = points }, true);
@@ -74,7 +96,11 @@ namespace UltraStation.Tests
                 Assert.Equal(4, back.Head.DataNumber);
                 Assert.Equal(points, back.Datas, (a, b) => Math.Abs(a - b) < 1e-4);
             }
-            finally { File.Delete(path); }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                File.Delete(path);
+            }
         }
 
         [Fact]
@@ -88,6 +114,18 @@ namespace UltraStation.Tests
                 WaveFileData raf = WaveFileRead.ReadDataFromRAF(path);
                 Assert.Equal("u16", raf.Head.ExtendData8);
                 Assert.Equal(samples.Select(s => (float)s), raf.Datas);
+
+                // A headerless RAF may carry a 48-byte source header: words 1 and 0, then the
+                // sample rate at byte 32.
+                byte[] sourced = new byte[56 + 4];
+                BitConverter.TryWriteBytes(sourced.AsSpan(4), 1);
+                BitConverter.TryWriteBytes(sourced.AsSpan(32), 2e6);
+                BitConverter.TryWriteBytes(sourced.AsSpan(56), (ushort)7);
+                BitConverter.TryWriteBytes(sourced.AsSpan(58), (ushort)9);
+                File.WriteAllBytes(path, sourced);
+                raf = WaveFileRead.ReadDataFromRAF(path);
+                Assert.Equal(2e6, raf.Head.SampleRate);
+                Assert.Equal(new[] { 7f, 9f }, raf.Datas);
 
                 // A version 3 BIN header is 168 bytes; its data size field counts bytes.
                 byte[] bin = new byte[168 + 12];

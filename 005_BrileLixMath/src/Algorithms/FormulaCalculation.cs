@@ -161,7 +161,8 @@ namespace BrileLix.Math.Algorithms
 
         /// <summary>
         /// Evaluates the postfix stack from InfixToPostfix for one value of the variable. Returns
-        /// null for an empty stack, or when the tokens do not reduce to exactly one value.
+        /// null for an empty stack, when an operator lacks an operand, or when the tokens do not
+        /// reduce to exactly one value.
         /// </summary>
         public static Object Evaluate(double variable, Stack<Object> expression)
         {
@@ -185,6 +186,11 @@ namespace BrileLix.Math.Algorithms
                         tmp_stack.Push((Operand)i);
                         break;
                     default:
+                        // An operator short of operands, as the "*" of "2*-3", leaves the
+                        // expression malformed.
+                        OperatorType type = ((Operator)i).Type;
+                        if (tmp_stack.Count < (type == OperatorType.POW || (type >= OperatorType.MUL && type <= OperatorType.SUB) ? 2 : 1))
+                            return null;
                         switch (((Operator)i).Type)
                         {
                             case OperatorType.POW:

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using BrileLix.Math.Common.DataModels;
 namespace BrileLix.Math.WaveFiles
@@ -18,8 +19,8 @@ namespace BrileLix.Math.WaveFiles
             waveData.Head = new FileHead();
             List<float> datas = new List<float>();
             // The file is opened with FileShare.None, so the read fails while another process
-            // holds it open.
-            FileStream fs = File.Open(fileTotalPath, FileMode.Open, FileAccess.Read, FileShare.None);
+            // holds it open. It is closed when the read ends, also on an error.
+            using FileStream fs = File.Open(fileTotalPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader reader = new BinaryReader(fs);
             // Starts as the file length in bytes; the branch below turns it into a sample count
             // before the read loop.
@@ -167,9 +168,8 @@ namespace BrileLix.Math.WaveFiles
             WaveFileData waveData = new WaveFileData();
             waveData.Head = new FileHead();
             List<float> datas = new List<float>();
-            FileStream fs = File.Open(fileTotalPath, FileMode.Open, FileAccess.Read, FileShare.None);
-            // This reader is only closed at the end, so an exception while reading leaves the file
-            // open and locked.
+            // The file is closed when the read ends, also on an error.
+            using FileStream fs = File.Open(fileTotalPath, FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader reader = new BinaryReader(fs);
             int num = (int)fs.Length;
             byte[] textHeader = reader.ReadBytes(4);
@@ -197,12 +197,11 @@ namespace BrileLix.Math.WaveFiles
             {
                 waveData.Head.ExtendData8 = "u16";
                 byte[] rs = reader.ReadBytes(4);
-                // BitConverter.ToString formats bytes as hex pairs joined by "-", so for two bytes
-                // it never returns a bare "01" or "00"; the 48-byte header branch is therefore
-                // never taken and these files go to the raw branch.
+                // BitConverter.ToString formats bytes as hex pairs joined by "-": the header's
+                // 16-bit words 1 and 0 read "01-00" and "00-00".
                 string head0 = BitConverter.ToString(rs, 0, 2);
                 string head1 = BitConverter.ToString(rs, 2, 2);
-                if (head0 == "01" && head1 == "00") //数字源有一个48字节的数据头
+                if (head0 == "01-00" && head1 == "00-00") //数字源有一个48字节的数据头
                 {
                     reader.ReadBytes(24);
                     waveData.Head.SampleRate = reader.ReadDouble();
@@ -285,18 +284,18 @@ namespace BrileLix.Math.WaveFiles
                     {
                         string[] lineSplit = lineTitle.Split(',', StringSplitOptions.RemoveEmptyEntries);
                         // Only the first comma-separated field of each line is taken as the sample
-                        // value.
-                        datas.Add(Convert.ToSingle(lineSplit[0]));
+                        // value, written with the invariant culture.
+                        datas.Add(Convert.ToSingle(lineSplit[0], CultureInfo.InvariantCulture));
                     }
                 }
                 while (!sr.EndOfStream)
                 {
                     string lineString = sr.ReadLine();
-                    if (lineString != null)
+                    // A blank line holds no sample and is skipped.
+                    if (!string.IsNullOrWhiteSpace(lineString))
                     {
                         string[] lineSplit = lineString.Split(',', StringSplitOptions.RemoveEmptyEntries);
-                        // A blank line has no fields, so lineSplit[0] throws on it.
-                        datas.Add(Convert.ToSingle(lineSplit[0]));
+                        datas.Add(Convert.ToSingle(lineSplit[0], CultureInfo.InvariantCulture));
                     }
                 }
             }
@@ -382,9 +381,11 @@ namespace BrileLix.Math.WaveFiles
                             }
                             isMultiSource = true;
                         }
-                        else
+                        else if (!TryGetCsvInc(lineTitle, out waveStartTime, out sampleRate)
+                            && float.TryParse(titles[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float firstValue))
                         {
-                            TryGetCsvInc(lineTitle, out waveStartTime, out sampleRate);
+                            // A file without a header starts with its first sample.
+                            datas.Add(firstValue);
                         }
                     }
                     // num counts every line read after the header, including lines for which no
@@ -396,19 +397,20 @@ namespace BrileLix.Math.WaveFiles
                     {
                         num++;
                         string lineString = sr.ReadLine();
-                        if (lineString != null)
+                        if (!string.IsNullOrWhiteSpace(lineString))
                         {
                             string[] lineSplit = lineString.Split(',', StringSplitOptions.RemoveEmptyEntries);
                             if (isMultiSource)
                             {
                                 // Multi-column rows keep column 0 as time and column 1 as the
-                                // value; other columns are dropped.
-                                time2 = Convert.ToSingle(lineSplit[0]);
-                                datas.Add(Convert.ToSingle(lineSplit[1]));
+                                // value; other columns are dropped. Numbers use the invariant
+                                // culture, as the writer does.
+                                time2 = Convert.ToSingle(lineSplit[0], CultureInfo.InvariantCulture);
+                                datas.Add(Convert.ToSingle(lineSplit[1], CultureInfo.InvariantCulture));
                             }
                             else
                             {
-                                datas.Add(Convert.ToSingle(lineSplit[0]));
+                                datas.Add(Convert.ToSingle(lineSplit[0], CultureInfo.InvariantCulture));
                             }
                             if (num == 1)
                             {
@@ -455,8 +457,11 @@ namespace BrileLix.Math.WaveFiles
                 {
                     return false;
                 }
-                // A field without "=" makes Split return one element and [1] throws rather than
-                // returning false.
+                // A field without "=", as in a row of samples, gives false.
+                if (!titles[titles.Length - 2].Contains('=') || !titles.LastOrDefault().Contains('='))
+                {
+                    return false;
+                }
                 string time0Str = titles[titles.Length - 2].Split("=")[1];
                 string incStr = titles.LastOrDefault().Split("=")[1];
                 if (time0Str.EndsWith('s') || time0Str.EndsWith('S'))

@@ -1,3 +1,4 @@
+using System.Globalization;
 using BrileLix.Math.Common.DataModels;
 
 namespace BrileLix.Math.WaveFiles
@@ -20,7 +21,7 @@ namespace BrileLix.Math.WaveFiles
             FileHead fileHead = waveData.Head;
 
             //打开写入流
-            StreamWriter streamWriter = new StreamWriter(filePathName);
+            using StreamWriter streamWriter = new StreamWriter(filePathName);
             //写入文件头文件
             if (saveFileHeader)
             {
@@ -47,9 +48,8 @@ namespace BrileLix.Math.WaveFiles
             //写入数据
             for (int i = 0; i < datas.Count; i++)
             {
-                // float.ToString uses the current culture, so the output may carry a comma decimal
-                // separator that breaks comma splitting on reading.
-                streamWriter.WriteLine(datas[i].ToString());
+                // The invariant culture keeps a decimal comma out of the comma-separated fields.
+                streamWriter.WriteLine(datas[i].ToString(CultureInfo.InvariantCulture));
             }
             streamWriter.Close();
         }
@@ -66,7 +66,7 @@ namespace BrileLix.Math.WaveFiles
             FileHead fileHead = waveData.Head;
 
             //打开写入流            
-            StreamWriter streamWriter = new StreamWriter(filePathName);
+            using StreamWriter streamWriter = new StreamWriter(filePathName);
             //写入文件头文件
             if (saveFileHeader)
             {
@@ -89,7 +89,7 @@ namespace BrileLix.Math.WaveFiles
             //写入数据
             for (int i = 0; i < datas.Count; i++)
             {
-                streamWriter.WriteLine(datas[i].ToString());
+                streamWriter.WriteLine(datas[i].ToString(CultureInfo.InvariantCulture));
             }
             streamWriter.Close();
         }
@@ -104,7 +104,7 @@ namespace BrileLix.Math.WaveFiles
             List<float> datas = waveData.Datas;
             FileHead fileHead = waveData.Head;
 
-            BinaryWriter binaryWriter = new BinaryWriter(new FileStream(filePathName, FileMode.Create));
+            using BinaryWriter binaryWriter = new BinaryWriter(new FileStream(filePathName, FileMode.Create));
 
             //写入文件头文件            
             if (saveFileHeader)
@@ -125,8 +125,9 @@ namespace BrileLix.Math.WaveFiles
                 binaryWriter.Write(fileHead.Amp);//8-15 AMP 8 bytes
                 binaryWriter.Write(fileHead.DataNumber);//16-19 DataNumber 4 bytes
 
-                // One MODE byte; the readers store it as a one-character string.
-                binaryWriter.Write((byte)0);//20
+                // One MODE byte, the first of Mode (0 when empty); the readers store it as a
+                // one-character string.
+                binaryWriter.Write(string.IsNullOrEmpty(fileHead.Mode) ? (byte)0 : utf8.GetBytes(fileHead.Mode)[0]);//20
                 binaryWriter.Write(fileHead.SampleRate);//21-28 SampleRate 8 bytes
                 // The header is always 61 bytes (5+3+8+4+1+8+4+32), whatever this length field
                 // says.
@@ -160,7 +161,7 @@ namespace BrileLix.Math.WaveFiles
             List<float> datas = waveData.Datas;
             FileHead fileHead = waveData.Head;
 
-            BinaryWriter binaryWriter = new BinaryWriter(new FileStream(filePathName, FileMode.Create));
+            using BinaryWriter binaryWriter = new BinaryWriter(new FileStream(filePathName, FileMode.Create));
 
             //写入文件头文件            
             if (saveFileHeader)
@@ -177,7 +178,7 @@ namespace BrileLix.Math.WaveFiles
                 binaryWriter.Write(fileHead.Amp);//8-15 AMP 8 bytes
                 binaryWriter.Write(fileHead.DataNumber);//16-19 DataNumber 4 bytes
 
-                binaryWriter.Write((byte)0);//20
+                binaryWriter.Write(string.IsNullOrEmpty(fileHead.Mode) ? (byte)0 : utf8.GetBytes(fileHead.Mode)[0]);//20
                 binaryWriter.Write(fileHead.SampleRate);//21-28 SampleRate 8 bytes
                 binaryWriter.Write(15);//29-32 FileHead Length 4 bytes
                 binaryWriter.Write((int)0);//33-36 4 bytes

@@ -108,9 +108,8 @@ namespace BrileLix.Math.Common.Utility
 
                 if (chStack == "")
                 {
-                    // An empty findOpt means "search the whole operator list"; a null findOpt is
-                    // compared as a single character and never matches.
-                    if (findOpt != "")
+                    // A null or empty findOpt means "search the whole operator list".
+                    if (!string.IsNullOrEmpty(findOpt))
                     {
                         if (findOpt == chr)
                             return i;

@@ -125,6 +125,10 @@ namespace BrileLix.Math.Common.Utility
             // 1.5 times the first secant.
             g0 = (points[0].y - points[1].y) / (points[0].x - points[1].x);
             gn = (points[N - 1].y - points[N - 2].y) / (points[N - 1].x - points[N - 2].x);
+            // The end slopes set below are known, so they move to the right-hand side of the first
+            // and last equations.
+            g[1] -= lambda[1] * 3 * d[0] / 2;
+            g[N - 2] -= mu[N - 2] * gn;
 
             Ys[1] = mu[1] / 2.0f;
             for (int i = 2; i < N - 2; i++)
