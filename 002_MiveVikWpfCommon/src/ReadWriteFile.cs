@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using MiveVik.WpfCommon.Enums;
 
@@ -87,7 +88,7 @@ namespace MiveVik.WpfCommon
         // 读取bin波形文件
         public static void ReadDataFromBIN(string filePath, out List<double> times, out List<float> data)
         {
-            FileStream stream = File.Open(GetFileTotalPath(filePath, WaveFileType.BIN), FileMode.Open, FileAccess.Read, FileShare.None);
+            using FileStream stream = File.Open(GetFileTotalPath(filePath, WaveFileType.BIN), FileMode.Open, FileAccess.Read, FileShare.None);
             BinaryReader reader = new BinaryReader(stream);
             int length = (int)stream.Length;
             // The header starts with two 2-byte text fields. The version text is parsed as a
@@ -157,16 +158,16 @@ namespace MiveVik.WpfCommon
             using (StreamReader reader = new StreamReader(path))
             {
                 // The first line is a header and is skipped. Each later row needs time in column 0
-                // and value in column 1, parsed with the current culture. A row with fewer columns
-                // throws.
+                // and value in column 1, parsed with the invariant culture as written. A row with
+                // fewer columns throws.
                 var dataHead = reader.ReadLine().Split(',');
                 while (!reader.EndOfStream)
                 {
                     var rowData = reader.ReadLine().Split(',');
                     if (rowData != null)
                     {
-                        data.Add(Convert.ToSingle(rowData[1]));
-                        times.Add(Convert.ToDouble(rowData[0]));
+                        data.Add(Convert.ToSingle(rowData[1], CultureInfo.InvariantCulture));
+                        times.Add(Convert.ToDouble(rowData[0], CultureInfo.InvariantCulture));
                     }
                 }
             }
@@ -176,13 +177,14 @@ namespace MiveVik.WpfCommon
         public static void WriteDataToCSV(string filePath, string fileName, List<double> times, List<float> data)
         {
             StreamWriter writer = new StreamWriter(filePath + fileName);
-            // Column order matches what ReadDataFromCSV expects. Only as many rows as the shorter
-            // list holds are written.
+            // Column order matches what ReadDataFromCSV expects. Numbers are written with the
+            // invariant culture, so a decimal comma never meets the field separator. Only as many
+            // rows as the shorter list holds are written.
             writer.WriteLine("Time(s),CH1V");
             var Min_Count = Math.Min(times.Count, data.Count);
             for (int i = 0; i < Min_Count; i++)
             {
-                writer.WriteLine(times[i] + "," + data[i]);
+                writer.WriteLine(times[i].ToString(CultureInfo.InvariantCulture) + "," + data[i].ToString(CultureInfo.InvariantCulture));
             }
             writer.Close();
         }

@@ -1,9 +1,11 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using BrileLix.Commom.Enums;
 using MiveVik.WpfCommon;
 using MiveVik.WpfCommon.Utils;
 using MiveVik.WpfControls.ControlModels;
+using OxyPlot;
 
 namespace UltraStation.Tests
 {
@@ -37,10 +39,22 @@ namespace UltraStation.Tests
         }
 
         [Fact]
+        public void ShortVisibleRangeGivesOnlyItsPoints()
+        {
+            float[] samples = Enumerable.Range(0, 5000).Select(i => (float)i).ToArray();
+            var points = new List<DataPoint>();
+            WaveUtil.GetInstance().AddFloatingPoints(samples, points, samples.Length, 5000, 100, 10, 20);
+            Assert.Equal(Enumerable.Range(10, 11).Select(i => new DataPoint(i, i)), points);
+        }
+
+        [Fact]
         public void CsvAndRafFilesWrittenToAFolderReadBack()
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(dir);
+            var culture = CultureInfo.CurrentCulture;
+            // A culture that writes a decimal comma, the CSV field separator.
+            CultureInfo.CurrentCulture = MathTests.CommaDecimalCulture();
             try
             {
                 var times = new List<double> { 0, 1e-6, 2e-6 };
@@ -55,7 +69,11 @@ namespace UltraStation.Tests
                 Assert.Equal(data, rafData);
                 Assert.Equal("", ReadWriteFile.GetFileTotalPath(dir, MiveVik.WpfCommon.Enums.WaveFileType.ARB));
             }
-            finally { Directory.Delete(dir, true); }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                Directory.Delete(dir, true);
+            }
         }
 
         // The constructor also builds a list of a WPF combo box item type, which cannot load here;
@@ -86,6 +104,9 @@ namespace UltraStation.Tests
             Assert.Equal(new[] { "-5 is out of range" }, item.GetErrors("CurrentValue").Cast<string>());
             Assert.Equal(new[] { "CurrentValue" }, changed);
             Assert.Equal("-5", item.CurrentValue);
+            // A valid value then clears the error of the refused one.
+            item.CurrentValue = "5";
+            Assert.False(item.HasErrors);
 
             var accepted = NewItem();
             accepted.checkEventHandler = item.checkEventHandler;

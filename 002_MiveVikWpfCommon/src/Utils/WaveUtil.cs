@@ -151,7 +151,7 @@ namespace MiveVik.WpfCommon.Utils
             }
             else
             {
-                for (var i = 0; i < length; ++ i)
+                for (var i = startPointIndex; i <= endPointIndex; ++ i)
                 {
                     targetPoints.Add(new DataPoint(i * step, originalPoints[i]));
                 }
@@ -590,10 +590,12 @@ namespace MiveVik.WpfCommon.Utils
             {
                 return memDatas;
             }            
-            // Sorts the caller's list in place by X. Each segment adds its start and interior
-            // integer positions, and the last Y is appended once. Points at X 0, 2, 4 with Y 0, 2,
-            // 0 give 0, 1, 2, 1, 0.
-            points.Sort((left, right) => (left.X < right.X ? -1 : 1));
+            // Sorts the caller's list in place by X, points of equal X keeping their order. Each
+            // segment adds its start and interior integer positions, and the last Y is appended
+            // once. Points at X 0, 2, 4 with Y 0, 2, 0 give 0, 1, 2, 1, 0.
+            var sortedPoints = points.OrderBy(point => point.X).ToList();
+            points.Clear();
+            points.AddRange(sortedPoints);
 
             // 逐个绘制为直线斜率序列，而后转换为原始数据列表
             int i = 0;

@@ -611,6 +611,8 @@ namespace MiveVik.WpfControls.ControlModels
             {
                 return true;
             }
+            // The error stored for the previous value does not count against this one.
+            ErrorsContainer.ClearErrors("CurrentValue");
             if (checkEventHandler != null && !checkEventHandler(value, ref msg))
             {
                 return false;
@@ -623,8 +625,8 @@ namespace MiveVik.WpfControls.ControlModels
                 changedHandler(DataSourceKey, value, ref validValue, _groupValueIndex, true);
             }
 
-            // Fails if any error is already stored in the shared container or any group container,
-            // not only errors for this value.
+            // Fails if the change handler, or an earlier check of another key or group, left an
+            // error in the shared container or any group container.
             return !HasErrors;
         }
         public override string ToString()

@@ -124,25 +124,51 @@ namespace MiveVik.WpfControls.UserControls
             set { SetValue(SelectedItemsProperty, value); }
         }
 
+        public MulitipleComboBox()
+        {
+            // Each control gets its own list; the metadata default is one list for all of them.
+            SelectedItems = new List<MulitComboBoxItem>();
+        }
+
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            // Every entry in Items is expected to be a MulitComboBoxItem. The cast result is used
-            // without a null check.
-            foreach (var item in Items)
-            {
-                var comboBoxItem = item as MulitComboBoxItem;
-                comboBoxItem.PropertyChanged += ItemPropertyChanged;
-            }
+            // Only MulitComboBoxItem entries are followed; plain data objects are skipped.
+            HookItems(Items, true);
         }
 
         protected override void OnItemsSourceChanged(System.Collections.IEnumerable oldValue, System.Collections.IEnumerable newValue)
         {
             base.OnItemsSourceChanged(oldValue, newValue);
-            foreach (var item in Items)
+            HookItems(oldValue, false);
+            HookItems(Items, true);
+        }
+
+        protected override void OnItemsChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            base.OnItemsChanged(e);
+            // Items added or removed later, through Items or an observable source.
+            HookItems(e.OldItems, false);
+            HookItems(e.NewItems, true);
+        }
+
+        /// <summary>
+        /// Unhooks the tick handler from each MulitComboBoxItem of items and, with hook, hooks it
+        /// again once.
+        /// </summary>
+        private void HookItems(System.Collections.IEnumerable items, bool hook)
+        {
+            if (items == null)
             {
-                var comboBoxItem = item as MulitComboBoxItem;
-                comboBoxItem.PropertyChanged += ItemPropertyChanged;
+                return;
+            }
+            foreach (var comboBoxItem in items.OfType<MulitComboBoxItem>())
+            {
+                comboBoxItem.PropertyChanged -= ItemPropertyChanged;
+                if (hook)
+                {
+                    comboBoxItem.PropertyChanged += ItemPropertyChanged;
+                }
             }
         }
 
