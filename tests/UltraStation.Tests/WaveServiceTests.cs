@@ -83,6 +83,14 @@ namespace UltraStation.Tests
             Assert.Equal(0.5 * Math.Pow(10, -6 / 20.0), Peak(11), 3);
             Assert.Equal(0, Peak(12), 3);
             Assert.Equal(0, Peak(13), 3);
+
+            // A tone count past the stored per-tone entries makes no wave.
+            var values = Params(mtone, ("Points", 1000), ("SampleRate", 1e6), ("Amplitude", 2.0), ("Offset", 0.25),
+                ("BaseAmplitude", 1.0), ("MToneStart", 10000.0), ("MToneSpace", 1000.0), ("MToneNum", 4), ("ToneParam", 0),
+                ("MToneDB", new[] { 0.0, -6.0, 0.0 }), ("MTonePhase", new[] { 0.0, 90.0, 0.0 }), ("MToneStatus", new[] { 1, 1, 0 }));
+            var result = mtone.GenerateWave(values, "en-us");
+            Assert.False(result.IsSeccess);
+            Assert.Equal(Text(mtone, "Wave_Generate_Failed_en"), result.ErrMsg);
         }
 
         [Fact]
@@ -109,6 +117,14 @@ namespace UltraStation.Tests
             var error = mpulse.ParamsCheck(values, "en-us", "HPulseTime")["HPulseTime"];
             Assert.Equal(1e-6, error.max, 12);
             Assert.Equal(string.Format(Text(mpulse, "MPulse_HPulseTime_Invalid_en"), error.min, error.max), error.message);
+
+            // A third pulse with no widths stored yet counts at the 1e-5 s default that
+            // generation pads with: 4e-5 - 1.1e-5 - 2e-5 - 1e-6 is left for the first high time.
+            values["Points"] = 400;
+            values["PulseNUM"] = 3;
+            error = mpulse.ParamsCheck(values, "en-us", "HPulseTime")["HPulseTime"];
+            Assert.Equal("", error.message);
+            Assert.Equal(8e-6, error.max, 12);
         }
 
         [Fact]

@@ -510,6 +510,8 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
             else
             {
                 #region pulseParam
+                // A width not supplied, as generation pads it, counts as the 1e-5 s default.
+                Func<double[], int, double> width = (values, i) => i >= 0 && i < values.Length ? values[i] : 1e-5;
                 // This sums the high and low widths of every pulse except the one being edited,
                 // which leaves the time budget that the edited pulse may use.
                 double existTime = 0;
@@ -519,15 +521,15 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                     {
                         continue;
                     }
-                    existTime += paramValues[i];
-                    existTime += paramValues2[i];
+                    existTime += width(paramValues, i);
+                    existTime += width(paramValues2, i);
                 }
                 double remainTime = maxTime - existTime;
                 if (controlKey == "HPulseTime")
                 {
                     // The edited pulse's low width is taken out of the remaining budget, so pl is
                     // the largest high width that still fits in the waveform.
-                    var pl = remainTime - paramValues2[pulseParam];
+                    var pl = remainTime - width(paramValues2, pulseParam);
 
                     // If there is no room left, the allowed range is reported as 0..0, so the
                     // message shows no valid value.
@@ -537,7 +539,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                         maxTime = 0;
                         msg = string.Format(language.Contains("cn") ? Resource.MPulse_HPulseTime_Invalid_cn : Resource.MPulse_HPulseTime_Invalid_en, minTime, maxTime);
                     }
-                    else if (paramValues[pulseParam] <= pl && paramValues[pulseParam] >= minTime)
+                    else if (width(paramValues, pulseParam) <= pl && width(paramValues, pulseParam) >= minTime)
                     {
                         maxTime = pl;
                         msg = "";
@@ -556,7 +558,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                 {
                     // This mirrors the high-width case: the edited pulse's high width is taken
                     // out, so pl is the largest low width that still fits.
-                    var pl = remainTime - paramValues[pulseParam];
+                    var pl = remainTime - width(paramValues, pulseParam);
 
                     if (pl <= 0)
                     {
@@ -564,7 +566,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                         maxTime = 0;
                         msg = string.Format(language.Contains("cn") ? Resource.MPulse_LPulseTime_Invalid_cn : Resource.MPulse_LPulseTime_Invalid_en, minTime, maxTime);
                     }
-                    else if (paramValues2[pulseParam] <= pl && paramValues2[pulseParam] >= minTime)
+                    else if (width(paramValues2, pulseParam) <= pl && width(paramValues2, pulseParam) >= minTime)
                     {
                         maxTime = pl;
                         msg = "";

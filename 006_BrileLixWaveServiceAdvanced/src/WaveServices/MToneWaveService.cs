@@ -301,12 +301,12 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                 return result;
             }
 
-            // If any per-tone list has fewer entries than the tone count, the method reports
-            // success and returns all-zero samples of the requested length instead of an error.
-            // Callers cannot tell this flat output apart from a real signal by IsSeccess alone.
+            // If any per-tone list has fewer entries than the tone count, generation fails; the
+            // all-zero samples are not a wave.
             if (nMToneNum > dMToneDB.Length || nMToneNum > dMTonePhase.Length || nMToneNum > nMToneStatus.Length)
             {
-                result.IsSeccess = true;
+                result.IsSeccess = false;
+                result.ErrMsg = language.Contains("cn") ? Resource.Wave_Generate_Failed_cn : Resource.Wave_Generate_Failed_en;
                 result.WavePoints = new float[points];
                 Array.Fill(result.WavePoints, 0.0f);
                 return result;

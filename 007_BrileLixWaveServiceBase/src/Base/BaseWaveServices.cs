@@ -360,7 +360,8 @@ namespace BrileLix.WaveServiceBase.Base
             else
             {
                 // 判断参数是参数配置还是方法访问要求
-                if(cfgItem.IsRequired || isRequired)
+                // An unconfigured key has no default, so it is required as well.
+                if(cfgItem == null || cfgItem.IsRequired || isRequired)
                 {
                     throw new Exception($"ParamKey [{paramKey}] is required.");
                 }
