@@ -120,7 +120,7 @@ namespace UltraStation.DataModels
                         Thread.Sleep(50 * numTmp);
                     }
                     while (InstrumentReady == false && numTmp < 20);
-                    if (numTmp >= 20 || InstrumentReady == false)
+                    if (InstrumentReady == false)
                     {
                         outMsg = "IO Timeout";
                         isAbort = true;
@@ -133,9 +133,13 @@ namespace UltraStation.DataModels
                     }
 
                     // Abort is honoured only here, between blocks; blocks already written stay
-                    // written.
+                    // written. An aborted send is no success, so it answers with a message.
                     if (isAbort)
                     {
+                        if (string.IsNullOrEmpty(outMsg))
+                        {
+                            outMsg = "Aborted";
+                        }
                         if (!isUsb)
                         {
                             client.DoClose();

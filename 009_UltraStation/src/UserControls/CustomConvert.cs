@@ -5,14 +5,15 @@ using System.Windows.Data;
 namespace UltraStation.UserControls
 {
     /// <summary>
-    /// Halves the bound height so the corners are fully round: a height of 40 gives 20. The value's
-    /// text must be a whole number.
+    /// Halves the bound height so the corners are fully round: a height of 40 gives 20, 12.5 gives
+    /// 6.25. An unset (NaN) height gives 0.
     /// </summary>
     public class HeightCornerRadiusConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return 0.5 * int.Parse(value.ToString());
+            double height = System.Convert.ToDouble(value, culture);
+            return double.IsNaN(height) ? 0 : 0.5 * height;
         }
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {

@@ -198,7 +198,10 @@ namespace UltraStation.UserControls
                 try
                 {
                     this._lineSeries.Points.Clear();
-                    this._lineSeries.Points.AddRange(DataPoints);
+                    if (DataPoints != null)
+                    {
+                        this._lineSeries.Points.AddRange(DataPoints);
+                    }
 
                     // Defaults for an empty set: range ±0.5 and a step of 0.2. With MaxYPoint 1
                     // the axis then spans -1.1 to 1.1.
@@ -460,7 +463,7 @@ namespace UltraStation.UserControls
         }
 
         public static readonly DependencyProperty MaxXPointProperty =
-           DependencyProperty.Register("MaxXPoint", typeof(double), typeof(SingleWaveControl), new PropertyMetadata((double)1, new PropertyChangedCallback(MaxXPointPropertyChanged)));
+           DependencyProperty.Register("MaxXPoint", typeof(double), typeof(SingleWaveControl), new PropertyMetadata((double)4096, new PropertyChangedCallback(MaxXPointPropertyChanged)));
         
         private static void MaxXPointPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

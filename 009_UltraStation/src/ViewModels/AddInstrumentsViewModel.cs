@@ -422,7 +422,7 @@ namespace UltraStation.ViewModels
                             List<string> idnList = new List<string>(client.QueryIdn().Split(','));
                             // The *IDN? reply is split on commas and the second field is taken as
                             // the model. A reply with fewer than two fields throws here, and the
-                            // catch below reports it as a failed connection.
+                            // catch below closes the session and reports a failed connection.
                             string model = idnList[1];
                             //获取支持命令的文件
                             List<InstrumentCommandParam> instrumentCommandParams = new List<InstrumentCommandParam>();
@@ -624,6 +624,7 @@ namespace UltraStation.ViewModels
             }
             catch (Exception ex)
             {
+                client?.Close();
                 // The alert title follows the tab that was active. The message is formatted with
                 // VisaAddr as it stood when the exception was thrown.
                 switch (SelectedTabItemIndex)

@@ -1925,7 +1925,10 @@ namespace UltraStation.ViewModels
                     // Text before the first dot of the file name, for example a.b.csv gives a.
                     string selectedFileName = Path.GetFileName(fileName).Split(".").FirstOrDefault();
 
-                    WriteWaveFile(fileName, outWaveFileData, isSaveFileHeader);
+                    if (!WriteWaveFile(fileName, outWaveFileData, isSaveFileHeader))
+                    {
+                        return;
+                    }
                     // Clears the edit flag so closing the tab will not prompt again (see
                     // AssertShowSaveConfirmDialog).
                     WavePointPool.GetInstance().SetEditFlag(CurrentPageModel.PageId, false);
@@ -1943,7 +1946,10 @@ namespace UltraStation.ViewModels
                 {
                     // A null header choice means the file was opened rather than saved here;
                     // headers are written by default.
-                    WriteWaveFile(currentWavePage.FilePath, outWaveFileData, currentWavePage.IsSaveFileHeader.HasValue ? currentWavePage.IsSaveFileHeader.Value: true);
+                    if (!WriteWaveFile(currentWavePage.FilePath, outWaveFileData, currentWavePage.IsSaveFileHeader.HasValue ? currentWavePage.IsSaveFileHeader.Value: true))
+                    {
+                        return;
+                    }
                     WavePointPool.GetInstance().SetEditFlag(CurrentPageModel.PageId, false);
                     OpenFileWithJson(currentWavePage.FilePath, currentWavePage.FileName, currentWavePage.FileId);
                     FilesInit();
@@ -2024,7 +2030,10 @@ namespace UltraStation.ViewModels
 				}
 
 				string selectedFileName = Path.GetFileName(fileName).Split(".").FirstOrDefault();
-                WriteWaveFile(fileName, outWaveFileData, isSaveFileHeader);
+                if (!WriteWaveFile(fileName, outWaveFileData, isSaveFileHeader))
+                {
+                    return;
+                }
                 WavePointPool.GetInstance().SetEditFlag(CurrentPageModel.PageId, false);
                 currentWavePage.FilePath = fileName;
                 currentWavePage.IsSaveFileHeader = isSaveFileHeader;
@@ -2160,7 +2169,10 @@ namespace UltraStation.ViewModels
                     return;
 				}
 			    string selectedFileName = Path.GetFileName(fileName).Split(".").FirstOrDefault();
-                WriteWaveFile(fileName, outWaveFileData, isSaveFileHeader);
+                if (!WriteWaveFile(fileName, outWaveFileData, isSaveFileHeader))
+                {
+                    return;
+                }
                 WavePointPool.GetInstance().SetEditFlag(CurrentPageModel.PageId, false);
                 currentWavePage.FilePath = fileName;
                 currentWavePage.IsSaveFileHeader = isSaveFileHeader;
@@ -2595,7 +2607,10 @@ namespace UltraStation.ViewModels
 								fileName = saveFileDialog.FileName;
                                 string selectedFileName = Path.GetFileName(fileName).Split(".").FirstOrDefault();
 
-                                WriteWaveFile(fileName, outWaveFileData, isSaveFileHeader);
+                                if (!WriteWaveFile(fileName, outWaveFileData, isSaveFileHeader))
+                                {
+                                    return;
+                                }
                                 WavePointPool.GetInstance().SetEditFlag(CurrentPageModel.PageId, false);
                                 currentWavePage.FilePath = fileName;
                                 currentWavePage.FileName = selectedFileName;
@@ -2608,7 +2623,10 @@ namespace UltraStation.ViewModels
                             }
                             else
                             {
-                                WriteWaveFile(currentWavePage.FilePath, outWaveFileData, currentWavePage.IsSaveFileHeader.HasValue ? currentWavePage.IsSaveFileHeader.Value : true);
+                                if (!WriteWaveFile(currentWavePage.FilePath, outWaveFileData, currentWavePage.IsSaveFileHeader.HasValue ? currentWavePage.IsSaveFileHeader.Value : true))
+                                {
+                                    return;
+                                }
                                 WavePointPool.GetInstance().SetEditFlag(CurrentPageModel.PageId, false);
                                 OpenFileWithJson(currentWavePage.FilePath, currentWavePage.FileName, currentWavePage.FileId);
                                 FilesInit();
@@ -3241,12 +3259,12 @@ namespace UltraStation.ViewModels
                     PnPEntityInfo[] pnpEntityInfos = USB.WhoPnPEntity(new Guid("a9fdbb24-128a-11d5-9961-00108335e361"));
                     if (pnpEntityInfos != null && pnpEntityInfos.Any())
                     {
-                        AddUsbInstruments();
+                        AddUsbInstruments().Wait();
                     }
                 }
                 else if (e.NewEvent.ClassPath.ClassName == "__InstanceDeletionEvent")
                 {
-                    AddUsbInstruments();
+                    AddUsbInstruments().Wait();
                 }
                 watcher.Start();
             }
@@ -3337,11 +3355,12 @@ namespace UltraStation.ViewModels
         /// <summary>
         /// 添加USB支持的仪器
         /// </summary>
-        public void AddUsbInstruments()
+        public Task AddUsbInstruments()
         {
             // Runs off the UI thread because VISA opens and queries can block. Dialogs are
-            // marshalled back through the Dispatcher.
-            Task.Run(() =>
+            // marshalled back through the Dispatcher. The device event handler waits for the
+            // returned scan.
+            return Task.Run(() =>
             {
                 try
                 {
@@ -3443,6 +3462,11 @@ namespace UltraStation.ViewModels
                             catch (Exception)
                             {
 								// 打开不了的USB仪器，不处理
+                            }
+                            finally
+                            {
+                                // The session only serves to identify the instrument.
+                                client?.Close();
                             }
                         }
 						// 删除不存在的USB硬件记录
@@ -3813,12 +3837,13 @@ namespace UltraStation.ViewModels
         }
 
 
-		private void WriteWaveFile(string fileName, WaveFileData waveData, bool isSaveFileHeader)
+		private bool WriteWaveFile(string fileName, WaveFileData waveData, bool isSaveFileHeader)
         {
+            bool isWritten = false;
             try
             {
                 // Writing follows the same progress-dialog pattern as ReadWaveFile and blocks
-                // until the write task finishes. Write errors are not passed back to the caller.
+                // until the write task finishes. The answer tells whether the file was written.
                 _cancelDeliveryToken = new CancellationTokenSource();
                 IDialogParameters param = new DialogParameters();
                 param.Add("Title", LanguageService.GetInstance().GetLanguageString("Saving_Wave_Issue_Progress_Title", ""));
@@ -3827,9 +3852,9 @@ namespace UltraStation.ViewModels
                 {
                     try
                     {
-                        // The extension is the text after the last dot and is compared with case.
-                        // bin and unknown extensions write nothing but still finish the dialog.
-                        string fileSuffix = fileName.Split(".").LastOrDefault();
+                        // The extension is the text after the last dot, in any case. bin and
+                        // unknown extensions write nothing and fail the save.
+                        string fileSuffix = fileName.Split(".").LastOrDefault().ToLowerInvariant();
                         switch (fileSuffix)
                         {
                             case "csv":
@@ -3848,12 +3873,14 @@ namespace UltraStation.ViewModels
 								WaveFileWrite.WriteDataToTXT(fileName, waveData, isSaveFileHeader);
                                 break;
                             default:
-                                break;
+                                throw new NotSupportedException("No writer for the extension " + fileSuffix);
                         }
+                        isWritten = true;
                         FinishProgressBar(_eventAgr);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        _logger.Error(ex, "WriteWaveFile Exception: " + ex.Message);
                         CloseProgressBar(_eventAgr);
                     }
                     _cancelDeliveryToken = null;
@@ -3866,8 +3893,7 @@ namespace UltraStation.ViewModels
             {
                 _logger.Error(ex, "WriteWaveFile Exception: " + ex.Message);
             }
-
-
+            return isWritten;
         }
         // 构建WaveFileData数据
         private WaveFileData BulidWaveFileData(List<float> dataPoints)
@@ -4017,7 +4043,11 @@ namespace UltraStation.ViewModels
 									fileName = saveFileDialog.FileName;
                                     string selectedFileName = Path.GetFileName(fileName).Split(".").FirstOrDefault();
 
-                                    WriteWaveFile(fileName, outWaveFileData, isSaveFileHeader);
+                                    if (!WriteWaveFile(fileName, outWaveFileData, isSaveFileHeader))
+                                    {
+                                        IsNeedSave = 2;
+                                        break;
+                                    }
                                     WavePointPool.GetInstance().SetEditFlag(CurrentPageModel.PageId, false);
                                     currentWavePage.FilePath = fileName;
                                     currentWavePage.FileName = selectedFileName;
@@ -4030,7 +4060,11 @@ namespace UltraStation.ViewModels
                                 }
                                 else
                                 {
-                                    WriteWaveFile(currentWavePage.FilePath, outWaveFileData, currentWavePage.IsSaveFileHeader.HasValue ? currentWavePage.IsSaveFileHeader.Value : true);
+                                    if (!WriteWaveFile(currentWavePage.FilePath, outWaveFileData, currentWavePage.IsSaveFileHeader.HasValue ? currentWavePage.IsSaveFileHeader.Value : true))
+                                    {
+                                        IsNeedSave = 2;
+                                        break;
+                                    }
                                     WavePointPool.GetInstance().SetEditFlag(CurrentPageModel.PageId, false);
                                     OpenFileWithJson(currentWavePage.FilePath, currentWavePage.FileName, currentWavePage.FileId);
                                     FilesInit();

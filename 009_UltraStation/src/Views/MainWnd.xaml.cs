@@ -129,10 +129,11 @@ namespace UltraStation.Views
                     vm.MainWnd_KeyDown(sender, e);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any exception from the view model's key handler is swallowed and the key marked
+                // Any exception from the view model's key handler is logged and the key marked
                 // handled, so it goes no further.
+                LogManager.GetCurrentClassLogger().Error(ex, "MainWnd_KeyDown Exception: " + ex.Message);
                 e.Handled = true;
             }
 

@@ -267,6 +267,8 @@ namespace UltraStation.Views
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loaded comes again on each tab switch; the handler is kept once.
+            (this.DataContext as OxyWaveItemViewModel).RefreshRectangleLeftWidth -= RefreshRectangleLeftWidth;
             (this.DataContext as OxyWaveItemViewModel).RefreshRectangleLeftWidth += RefreshRectangleLeftWidth;
         }
 
@@ -278,16 +280,15 @@ namespace UltraStation.Views
         /// <returns>canvas最大宽度</returns>
         public double RefreshRectangleLeftWidth(double leftPercent, double widthPercent)
         {
-            // Invoke is synchronous, so the frame is placed before this returns, whichever thread
-            // calls it.
-            Application.Current.Dispatcher.Invoke(() =>
+            // Invoke is synchronous, so the frame is placed and the width read on the UI thread
+            // before this returns, whichever thread calls it.
+            return Application.Current.Dispatcher.Invoke(() =>
             {
                 // A leftPercent of 0.25 on a 400 wide canvas puts the frame at 100.
                 double left = leftPercent * canvas.ActualWidth;
                 Canvas.SetLeft(draggableRectangle, left);
+                return canvas.ActualWidth;
             });
-
-            return canvas.ActualWidth;
 
         }
 
