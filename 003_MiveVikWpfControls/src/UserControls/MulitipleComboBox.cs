@@ -81,10 +81,10 @@ namespace MiveVik.WpfControls.UserControls
             base.OnApplyTemplate();
             // The template must contain a CheckBox named "MCBI_CheckBox". Without it, ticking
             // never reaches IsChecked.
-            var b = GetTemplateChild("MCBI_CheckBox");
-            if (b != null)
+            var checkBoxPart = GetTemplateChild("MCBI_CheckBox");
+            if (checkBoxPart != null)
             {
-                if (b is CheckBox box)
+                if (checkBoxPart is CheckBox box)
                 {
                     box.Checked += Box_Checked;
                     box.Unchecked += Box_Checked;
@@ -191,22 +191,22 @@ namespace MiveVik.WpfControls.UserControls
                 if (sender is MulitComboBoxItem item)
                 {
                     SelectedItems = new List<MulitComboBoxItem>();
-                    List<MulitComboBoxItem> list = new List<MulitComboBoxItem>();
+                    List<MulitComboBoxItem> checkedItems = new List<MulitComboBoxItem>();
                     // The list is rebuilt from Items on every change. Its order follows Items, not
                     // the order in which entries were ticked.
                     foreach (MulitComboBoxItem individualItem in Items)
                     {
                         if (individualItem.IsChecked)
                         {
-                            list.Add(individualItem);
+                            checkedItems.Add(individualItem);
                         }
                     }
-                    SetValue(SelectedItemsProperty, list);
+                    SetValue(SelectedItemsProperty, checkedItems);
 
 
                     // Ticked values "A" and "B" give "A | B". With nothing ticked, Text becomes an
                     // empty string.
-                    var displayText = string.Join(" | ", list.Where(b => b.IsChecked).Select(s => s.Value));
+                    var displayText = string.Join(" | ", checkedItems.Where(b => b.IsChecked).Select(s => s.Value));
                     // Invoke blocks until Text is set on the application's UI thread.
                     Application.Current.Dispatcher.Invoke(() =>
                     {
