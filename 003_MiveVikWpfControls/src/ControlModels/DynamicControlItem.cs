@@ -141,10 +141,10 @@ namespace MiveVik.WpfControls.ControlModels
                 {
                     return;
                 }
-                var tempIndex = default(DataSourceItem);
+                var previousIndex = default(DataSourceItem);
                 if (GroupIndex != null)
                 {
-                    tempIndex = GroupIndex;
+                    previousIndex = GroupIndex;
                 }
                 _groupCount = value;
                 if (GroupControls != null)
@@ -173,7 +173,7 @@ namespace MiveVik.WpfControls.ControlModels
                 ObservableCollection<DataSourceItem> tempGroupIndexList = new ObservableCollection<DataSourceItem>();
                 tempGroupIndexs.ForEach(tempGroupIndexList.Add);
                 GroupIndexs = tempGroupIndexList;
-                if (tempIndex == null)
+                if (previousIndex == null)
                 {
                     GroupIndex = GroupIndexs.FirstOrDefault();
                 }
@@ -181,7 +181,7 @@ namespace MiveVik.WpfControls.ControlModels
                 {
                     // Keeps the previous selection by key. If that key no longer exists, for
                     // example key "4" after shrinking to 3, the first group is used.
-                    GroupIndex = GroupIndexs.FirstOrDefault(s => s.EnumKey.Equals(tempIndex.EnumKey));
+                    GroupIndex = GroupIndexs.FirstOrDefault(s => s.EnumKey.Equals(previousIndex.EnumKey));
                     if (GroupIndex == null)
                     {
                         GroupIndex = GroupIndexs.FirstOrDefault();
@@ -599,8 +599,8 @@ namespace MiveVik.WpfControls.ControlModels
         private Regex GetValueRegex()
         {
             // An empty pattern matches any input.
-            var value = string.IsNullOrEmpty(CheckRegex) ? "" : CheckRegex;
-            return new Regex(value);
+            var pattern = string.IsNullOrEmpty(CheckRegex) ? "" : CheckRegex;
+            return new Regex(pattern);
         }
 
         private bool IsValueValidation(string value, ref string msg, ref string validValue)
