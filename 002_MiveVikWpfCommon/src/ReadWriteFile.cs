@@ -66,7 +66,7 @@ namespace MiveVik.WpfCommon
             // yields 2 samples.
             for (int i = 0; i < length / 4; i++)
             {
-                data.Add((float)reader.ReadSingle());
+                data.Add(reader.ReadSingle());
             }
             reader.Close();
         }
@@ -144,7 +144,7 @@ namespace MiveVik.WpfCommon
                 // Sample i sits at xOrigin + i * xInc; with xInc 1e-8 and xOrigin -5e-6, sample
                 // 100 is at -4e-6 s.
                 times.Add(i * xInc + xOrigin);
-                data.Add((float)reader.ReadSingle());
+                data.Add(reader.ReadSingle());
             }
             reader.Close();
         }

@@ -55,9 +55,7 @@ namespace MiveVik.WpfCommon.Utils
         /// <returns>线图坐标组</returns>
         public List<DataPoint> BuildLinePoints(double minX, double minY, double maxX, double maxY)
         {
-            List<DataPoint> points = new List<DataPoint>() { new DataPoint(minX, minY), new DataPoint(maxX, maxY) };
-
-            return points;
+            return new List<DataPoint>() { new DataPoint(minX, minY), new DataPoint(maxX, maxY) };
         }
         
         // 将浮点数据逐个转换为绘图点，length大于0时只转换前length个点
@@ -466,7 +464,7 @@ namespace MiveVik.WpfCommon.Utils
             {
                 // phase is in cycles, so 0.25 shifts by a quarter period. amplitude is
                 // peak-to-peak here: amplitude 2 spans [-1, 1] around offset.
-                points.Add((double)(Math.Sin(i * step + phase * Math.PI * 2)) * (amplitude / 2) + offset);
+                points.Add(Math.Sin(i * step + phase * Math.PI * 2) * (amplitude / 2) + offset);
             }
             return points;
         }
@@ -599,7 +597,6 @@ namespace MiveVik.WpfCommon.Utils
 
             // 逐个绘制为直线斜率序列，而后转换为原始数据列表
             int i = 0;
-            int count = points.Count;
             for (; i < points.Count - 1; i++)
             {
                 var point1 = points[i];
