@@ -234,10 +234,10 @@ namespace MiveVik.WpfCommon.Utils
                 // Each partition has its own set, which keeps it from adding the same point twice.
                 // Partitions do not overlap, so none share a boundary point.
                 var localSet = new HashSet<DataPoint>();
-                var tempPoint = new DataPoint(start * step, originalPoints[start]);
-                if (localSet.Add(tempPoint))
+                var firstPoint = new DataPoint(start * step, originalPoints[start]);
+                if (localSet.Add(firstPoint))
                 {
-                    localPoints.Add(tempPoint);
+                    localPoints.Add(firstPoint);
                 }
                 var previousPoint = localPoints.Last();
                 var sameYValueCount = 0;
@@ -282,10 +282,10 @@ namespace MiveVik.WpfCommon.Utils
                         }
                     }
                 }
-                var tempLastPoint = new DataPoint(end * step, originalPoints[end]);
-                if (localSet.Add(tempLastPoint))
+                var lastPoint = new DataPoint(end * step, originalPoints[end]);
+                if (localSet.Add(lastPoint))
                 {
-                    localPoints.Add(tempLastPoint);
+                    localPoints.Add(lastPoint);
                 }
                 // Partitions still over 10,000 points are thinned by slope, and with lowAccuracy
                 // also by Douglas-Peucker.
@@ -340,8 +340,8 @@ namespace MiveVik.WpfCommon.Utils
             var sampledPoints = new List<DataPoint> { points[0] };
             var previousPoint = points[0];
             var currentPoint = points[1];
-            var firstSample = false;
-            var horizontalLine = previousPoint;
+            var inHorizontalRun = false;
+            var horizontalRunStart = previousPoint;
             for (var i = 1; i < points.Count - 1; ++ i)
             {
                 var nextPoint = points[i + 1];
@@ -349,19 +349,19 @@ namespace MiveVik.WpfCommon.Utils
                 var slope2 = (nextPoint.Y - currentPoint.Y) / (nextPoint.X - currentPoint.X);
                 if (currentPoint.Y == previousPoint.Y)
                 {
-                    if (!firstSample)
+                    if (!inHorizontalRun)
                     {
-                        firstSample = true;
-                        horizontalLine = previousPoint;
+                        inHorizontalRun = true;
+                        horizontalRunStart = previousPoint;
                     }
                 }
                 else
                 {
-                    if (firstSample)
+                    if (inHorizontalRun)
                     {
-                        sampledPoints.Add(horizontalLine);
+                        sampledPoints.Add(horizontalRunStart);
                         sampledPoints.Add(previousPoint);
-                        firstSample = false;
+                        inHorizontalRun = false;
                     }
                     if (i + 1 == points.Count - 1 && currentPoint.Y == nextPoint.Y)
                     {
@@ -379,9 +379,9 @@ namespace MiveVik.WpfCommon.Utils
                 previousPoint = currentPoint;
                 currentPoint = nextPoint;
             }
-            if (firstSample)
+            if (inHorizontalRun)
             {
-                sampledPoints.Add(horizontalLine);
+                sampledPoints.Add(horizontalRunStart);
             }
             sampledPoints.Add(points[^1]);
 
