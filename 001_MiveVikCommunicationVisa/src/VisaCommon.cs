@@ -15,7 +15,7 @@ namespace MiveVik.Communication.Visa
         {
             switch (result)
             {
-                case 0:
+                case Visa.VI_SUCCESS:
                     return ScpiIOResult.Success;
                 case Visa.VI_SUCCESS_MAX_CNT:
                     return ScpiIOResult.Success_MaxCount;

@@ -95,9 +95,9 @@ namespace MiveVik.Communication.Visa
                 searchPattern.Append("INSTR");
             }
 
-            // Any non-negative status counts as found; count is the number of matches and vi the
+            // Any non-negative status counts as found; count is the number of matches and findList the
             // find list to walk.
-            if (Visa.viFindRsrc(defaultRM, searchPattern.ToString(), out int vi, out int count, instrDescriptor) >= 0)
+            if (Visa.viFindRsrc(defaultRM, searchPattern.ToString(), out int findList, out int count, instrDescriptor) >= 0)
             {
                 string[] resources = new string[count];
 
@@ -111,7 +111,7 @@ namespace MiveVik.Communication.Visa
                 int i = 1;
                 // Decrementing count before each pass bounds the writes to the count-1 matches
                 // left after the first.
-                while (--count > 0 && Visa.viFindNext(vi, instrDescriptor) == 0)
+                while (--count > 0 && Visa.viFindNext(findList, instrDescriptor) == 0)
                 {
                     resources[i++] = instrDescriptor.ToString();
                 }
@@ -123,7 +123,7 @@ namespace MiveVik.Communication.Visa
                 }
 
                 // Closes the find list only; the resource manager stays open for later calls.
-                Visa.viClose(vi);
+                Visa.viClose(findList);
 
                 return resources;
             }
