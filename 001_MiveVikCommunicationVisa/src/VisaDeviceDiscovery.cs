@@ -13,7 +13,7 @@ namespace MiveVik.Communication.Visa
         /// <summary>
         /// Zero means no resource manager session is open; callers treat it as "VISA unavailable".
         /// </summary>
-        static int visaResource = 0;
+        static int resourceManager = 0;
         static bool visaTriedLoad = false;
 
         /// <summary>
@@ -27,9 +27,9 @@ namespace MiveVik.Communication.Visa
             {
                 // Once a load attempt has thrown, later calls skip the native open and keep
                 // returning zero.
-                if (visaResource == 0 && !visaTriedLoad)
+                if (resourceManager == 0 && !visaTriedLoad)
                 {
-                    int result = Visa.viOpenDefaultRM(out visaResource);
+                    int result = Visa.viOpenDefaultRM(out resourceManager);
 
                     // A negative status is thrown only so the catch marks the load as tried.
                     if (result < 0)
@@ -45,7 +45,7 @@ namespace MiveVik.Communication.Visa
                 visaTriedLoad = true;
             }
 
-            return visaResource;
+            return resourceManager;
         }
 
         /// <summary>
