@@ -283,9 +283,7 @@ namespace BrileLix.WaveServiceBase.Base
         {
             // The true flag makes Points required even if its configuration says otherwise.
             waveSize = 0;
-            bool IsSeccess = false;
-            IsSeccess =  TryGetParamValueByKey(waveParamsIn, BaseWaveParamKey.WavePionts, out waveSize, true);
-            return IsSeccess;
+            return TryGetParamValueByKey(waveParamsIn, BaseWaveParamKey.WavePionts, out waveSize, true);
         }
 
         /// <summary>
@@ -294,17 +292,13 @@ namespace BrileLix.WaveServiceBase.Base
         protected virtual bool TryGetBaseWaveAmpl(Dictionary<string, object> waveParamsIn, out double waveAmpl)
         {
             waveAmpl = 0;
-            bool IsSeccess = false;
-            IsSeccess = TryGetParamValueByKey(waveParamsIn, BaseWaveParamKey.WaveAmpl, out waveAmpl, true);
-            return IsSeccess;
+            return TryGetParamValueByKey(waveParamsIn, BaseWaveParamKey.WaveAmpl, out waveAmpl, true);
         }
 
         protected virtual bool TryGetBaseWaveOffset(Dictionary<string, object> waveParamsIn, out double waveOffset)
         {
             waveOffset = 0;
-            bool IsSeccess = false;
-            IsSeccess = TryGetParamValueByKey(waveParamsIn, BaseWaveParamKey.WaveOffset, out waveOffset);
-            return IsSeccess;
+            return TryGetParamValueByKey(waveParamsIn, BaseWaveParamKey.WaveOffset, out waveOffset);
         }
 
         /// <summary>
@@ -314,17 +308,13 @@ namespace BrileLix.WaveServiceBase.Base
         protected virtual bool TryGetBaseWavePhase(Dictionary<string, object> waveParamsIn, out double wavePhase)
         {
             wavePhase = 0;
-            bool IsSeccess = false;
-            IsSeccess = TryGetParamValueByKey(waveParamsIn, BaseWaveParamKey.WavePhase, out wavePhase);
-            return IsSeccess;
+            return TryGetParamValueByKey(waveParamsIn, BaseWaveParamKey.WavePhase, out wavePhase);
         }
 
         protected virtual bool TryGetBaseWavePeriod(Dictionary<string, object> waveParamsIn, out int wavePeriod)
         {
             wavePeriod = 0;
-            bool IsSeccess = false;
-            IsSeccess = TryGetParamValueByKey(waveParamsIn, BaseWaveParamKey.WavePeriod, out wavePeriod);
-            return IsSeccess;
+            return TryGetParamValueByKey(waveParamsIn, BaseWaveParamKey.WavePeriod, out wavePeriod);
         }
 
         /// <summary>
@@ -338,7 +328,7 @@ namespace BrileLix.WaveServiceBase.Base
                 throw new Exception("ParamKey is null or empty.");
             }
             paramValue = default(T);
-            bool IsSessess = false;
+            bool isSuccess = false;
 
             // 判断参数配置是否存在
             var cfgItem = WaveParameters.FirstOrDefault(s => s.ParameterKey.Equals(paramKey));
@@ -355,7 +345,7 @@ namespace BrileLix.WaveServiceBase.Base
                 // An unboxing cast: the boxed type must match T exactly, so a boxed int cannot be
                 // read as double.
                 paramValue = (T)waveParamsIn[paramKey];
-                IsSessess = true;
+                isSuccess = true;
             }
             else
             {
@@ -369,11 +359,11 @@ namespace BrileLix.WaveServiceBase.Base
                 {
                     // A null default is fine for reference types but throws for value types.
                     paramValue = (T)cfgItem.DefaultValue;
-                    IsSessess = true;
+                    isSuccess = true;
                 }
             }
 
-            return IsSessess;
+            return isSuccess;
         }
 
 
