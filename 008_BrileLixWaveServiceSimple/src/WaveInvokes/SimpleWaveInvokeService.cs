@@ -13,8 +13,7 @@ namespace BrileLix.WaveServiceSimple.WaveInvokes
         public static double[] SinWaveGenerate(int ampl, int waveSize)
         {
             var generate = new WaveGenerateInvoke();
-            var resutl = generate.TryGenerateSin(ampl, waveSize);
-            return resutl;
+            return generate.TryGenerateSin(ampl, waveSize);
         }
 
         /// <summary>
@@ -24,8 +23,7 @@ namespace BrileLix.WaveServiceSimple.WaveInvokes
         {
             var generate = new WaveGenerateInvoke();
             // Arguments are passed on in this order: amplitude, offset, size, period, phase.
-            var resutl = generate.TrySineWaveGenerate(f64WaveAmpl,f64WaveOffset,s32WaveSize,s32Period,f64Phase);
-            return resutl;
+            return generate.TrySineWaveGenerate(f64WaveAmpl,f64WaveOffset,s32WaveSize,s32Period,f64Phase);
         }
 
         /// <summary>
@@ -38,12 +36,11 @@ namespace BrileLix.WaveServiceSimple.WaveInvokes
         /// <param name="f64Phase">The phase offset of the wave signal in degrees.</param>
         /// <returns>An array of floats representing the ramp wave signal buffer.</returns>
         public static float[] RampWaveGenerate(double f64WaveAmp, double f64WaveOffset, int s32WaveSize, int s32Period,
-            double s32Sym, double f64Phase)
+            double f64Sym, double f64Phase)
         {
-            // The symmetry value s32Sym goes between period and phase in the call.
+            // The symmetry value f64Sym goes between period and phase in the call.
             var generate = new WaveGenerateInvoke();
-            var resutl = generate.TryRampWaveGenerate(f64WaveAmp, f64WaveOffset, s32WaveSize, s32Period,  s32Sym, f64Phase);
-            return resutl;
+            return generate.TryRampWaveGenerate(f64WaveAmp, f64WaveOffset, s32WaveSize, s32Period,  f64Sym, f64Phase);
         }
 
         public static float[] PulseWaveGenerate(double f64WaveAmp, double f64WaveOffset, int s32WaveSize, int s32Period,int s32Width, int s32Leading,int s32Trailing,double f64Phase)
@@ -51,8 +48,7 @@ namespace BrileLix.WaveServiceSimple.WaveInvokes
             // Width, leading and trailing edge values are passed in that order after the period,
             // followed by the phase.
             var generate = new WaveGenerateInvoke();
-            var resutl = generate.TryPulseWaveGenerate(f64WaveAmp, f64WaveOffset, s32WaveSize, s32Period, s32Width,s32Leading,s32Trailing,f64Phase);
-            return resutl;
+            return generate.TryPulseWaveGenerate(f64WaveAmp, f64WaveOffset, s32WaveSize, s32Period, s32Width,s32Leading,s32Trailing,f64Phase);
         }
 
         /// <summary>
@@ -66,8 +62,7 @@ namespace BrileLix.WaveServiceSimple.WaveInvokes
         {
             // Noise takes no period or phase; only amplitude, offset and size are passed.
             var generate = new WaveGenerateInvoke();
-            var resutl = generate.TryNoiseWaveGenerate(f64WaveAmp, f64WaveOffset, s32WaveSize);
-            return resutl;
+            return generate.TryNoiseWaveGenerate(f64WaveAmp, f64WaveOffset, s32WaveSize);
         }
     }
 }

@@ -28,11 +28,11 @@ namespace BrileLix.WaveServiceSimple.WaveInvokes
         }
 
         /// <summary>
-        /// Ramp from the low to the high level over s32Sym percent of each cycle, then back down.
+        /// Ramp from the low to the high level over f64Sym percent of each cycle, then back down.
         /// </summary>
-        public float[] TryRampWaveGenerate(double f64WaveAmp, double f64WaveOffset, int s32WaveSize, int s32Period, double s32Sym, double f64Phase)
+        public float[] TryRampWaveGenerate(double f64WaveAmp, double f64WaveOffset, int s32WaveSize, int s32Period, double f64Sym, double f64Phase)
         {
-            double sym = Math.Clamp(s32Sym, 0, 100) / 100.0;
+            double sym = Math.Clamp(f64Sym, 0, 100) / 100.0;
             return GenerateCycles(f64WaveAmp, f64WaveOffset, s32WaveSize, s32Period, f64Phase,
                 t => t < sym ? -1 + 2 * t / sym : 1 - 2 * (t - sym) / (1 - sym));
         }

@@ -118,12 +118,12 @@ namespace BrileLix.WaveServiceSimple.WaveServices
             }
 
             //invoke service
-            var s32WaveBuf = SimpleWaveInvokeService.SineWaveGenerate(f64WaveAmpl, f64WaveOffset, s32WaveSize,
+            var f32WaveBuf = SimpleWaveInvokeService.SineWaveGenerate(f64WaveAmpl, f64WaveOffset, s32WaveSize,
                 s32WavePeriod, f64WavePhase);
 
             // A null or zero-length buffer is reported as a failure, so WavePoints is only set
             // when there is at least one point.
-            if (s32WaveBuf == null || s32WaveBuf.Length == 0)
+            if (f32WaveBuf == null || f32WaveBuf.Length == 0)
             {
                 generateResult.IsSeccess = false;
                 generateResult.ErrMsg = language.Contains("cn")
@@ -132,7 +132,7 @@ namespace BrileLix.WaveServiceSimple.WaveServices
                 return generateResult;
             }
 
-            generateResult.WavePoints = s32WaveBuf;
+            generateResult.WavePoints = f32WaveBuf;
             generateResult.IsSeccess = true;
 
             return generateResult;
@@ -144,14 +144,14 @@ namespace BrileLix.WaveServiceSimple.WaveServices
         {
             // An empty dictionary means there is nothing to report; callers get this for empty
             // input, for keys other than Phase and when an exception occurs.
-            var dateret = new Dictionary<string, ErrorInfo>();
+            var errors = new Dictionary<string, ErrorInfo>();
             try
             {
                 // 检查输入的波形参数是否为空
                 if (waveParamsIn == null || waveParamsIn.Count <= 0)
                 {
                     // Null or empty input yields no errors rather than an exception.
-                    return dateret; // 如果为空，直接返回空字典
+                    return errors; // 如果为空，直接返回空字典
                 }
 
                 // 创建错误信息对象
@@ -185,14 +185,14 @@ namespace BrileLix.WaveServiceSimple.WaveServices
                     err.max = 359.99;
                     // Phase is the only key checked here, so this method returns at most one
                     // entry.
-                    dateret.Add(controlKey, err); // 将错误信息添加到字典中
+                    errors.Add(controlKey, err); // 将错误信息添加到字典中
                 }
             }
             catch (Exception)
             {
             }
 
-            return dateret; // 返回错误信息字典
+            return errors; // 返回错误信息字典
         }
     }
 }
