@@ -2218,7 +2218,7 @@ namespace UltraStation.ViewModels
                 {
                     waveViewParam.PageId = CurrentPageModel.PageId;
                     waveViewParam.PageName = CurrentPageModel.PageTitle;
-                    waveViewParam.MinX = CurrentPageModel.MInX;
+                    waveViewParam.MinX = CurrentPageModel.MinX;
                     waveViewParam.MinXToEnd = CurrentPageModel.MinXToEnd;
                     waveViewParam.AbsX = CurrentPageModel.AbsX;
                     if (CurrentPageModel.CurrentWave != null)

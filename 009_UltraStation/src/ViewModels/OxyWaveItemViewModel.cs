@@ -189,12 +189,12 @@ namespace UltraStation.ViewModels
         /// <summary>
         /// 待插入点位：新点插入或覆盖的起点，X1与X2中较小者
         /// </summary>
-        public int MInX => Math.Min(X1Point, X2Point);
+        public int MinX => Math.Min(X1Point, X2Point);
 
         /// <summary>
-        /// MInX到终点的点数
+        /// MinX到终点的点数
         /// </summary>
-        public int MinXToEnd => Math.Max(PointsCount - MInX, 0);
+        public int MinXToEnd => Math.Max(PointsCount - MinX, 0);
 
         /// <summary>
         /// X1与X2之间（含两端）的点数
@@ -335,21 +335,21 @@ namespace UltraStation.ViewModels
                 return;
             }
             var points = new List<DataPoint>();
-            float[] array = datas.ToArray();
-            if (array.Length <= WaveUtil.MaxShowPointCount)
+            float[] samples = datas.ToArray();
+            if (samples.Length <= WaveUtil.MaxShowPointCount)
             {
-                points = _waveUtil.ConvertToPointsFromFloats(array) ?? points;
+                points = _waveUtil.ConvertToPointsFromFloats(samples) ?? points;
             }
             else
             {
                 int start = 0;
-                int end = array.Length - 1;
+                int end = samples.Length - 1;
                 if (_xAxis.ActualMaximum > _xAxis.ActualMinimum)
                 {
                     start = (int)Math.Max(Math.Floor(_xAxis.ActualMinimum), 0);
-                    end = (int)Math.Min(Math.Ceiling(_xAxis.ActualMaximum), array.Length - 1);
+                    end = (int)Math.Min(Math.Ceiling(_xAxis.ActualMaximum), samples.Length - 1);
                 }
-                _waveUtil.AddFloatingPoints(array, points, array.Length, WaveAmplitude(array), WaveUtil.MaxShowPointCount, start, end);
+                _waveUtil.AddFloatingPoints(samples, points, samples.Length, WaveAmplitude(samples), WaveUtil.MaxShowPointCount, start, end);
             }
             lock (MainPlotModel.SyncRoot)
             {
@@ -359,13 +359,13 @@ namespace UltraStation.ViewModels
             MainPlotModel.InvalidatePlot(true);
         }
 
-        private double WaveAmplitude(float[] array)
+        private double WaveAmplitude(float[] samples)
         {
             if (CurrentWave != null && CurrentWave.Amplitude > 0)
             {
                 return CurrentWave.Amplitude;
             }
-            return array.Length > 0 ? Math.Max(array.Max() - array.Min(), 1e-6) : 1;
+            return samples.Length > 0 ? Math.Max(samples.Max() - samples.Min(), 1e-6) : 1;
         }
 
         /// <summary>
@@ -403,9 +403,9 @@ namespace UltraStation.ViewModels
             }
 
             RefreshWave();
-            float[] array = datas.ToArray();
+            float[] samples = datas.ToArray();
             var overviewPoints = new List<DataPoint>();
-            _waveUtil.AddFloatingPoints(array, overviewPoints, array.Length, WaveAmplitude(array), WaveUtil.MaxShowPointCount, 0, array.Length - 1, 1, true);
+            _waveUtil.AddFloatingPoints(samples, overviewPoints, samples.Length, WaveAmplitude(samples), WaveUtil.MaxShowPointCount, 0, samples.Length - 1, 1, true);
             lock (OverviewPlotModel.SyncRoot)
             {
                 _overviewSeries.Points.Clear();
@@ -647,7 +647,7 @@ namespace UltraStation.ViewModels
         public WaveDrawType GetWaveDrawType() => _waveDrawType;
 
         /// <summary>
-        /// 在MInX处按当前编辑模式插入或覆盖新点；覆盖超出终点的部分接在末尾
+        /// 在MinX处按当前编辑模式插入或覆盖新点；覆盖超出终点的部分接在末尾
         /// </summary>
         public void WavePointInsert(List<float> wavePoints)
         {
@@ -656,7 +656,7 @@ namespace UltraStation.ViewModels
             {
                 return;
             }
-            int start = Math.Clamp(MInX, 0, datas.Count);
+            int start = Math.Clamp(MinX, 0, datas.Count);
             int removeCount = _waveEditType == WaveEditType.Cover ? Math.Min(wavePoints.Count, datas.Count - start) : 0;
             ReplaceSection(start, removeCount, wavePoints);
         }
