@@ -1821,7 +1821,7 @@ namespace UltraStation.ViewModels
                 WaveFileData waveFileData;
                 // Opening a file that is already open is allowed even at the limit. Only the first
                 // five pages are checked for a match.
-                if (WavePages.Count >= _maxTabCount && WavePages.Take(5).All(page => page.FilePath != fileName))
+                if (WavePages.Count >= _maxTabCount && WavePages.Take(_maxTabCount).All(page => page.FilePath != fileName))
                 {
                     AlertDialogViewModel alertModel = new AlertDialogViewModel()
                     {
@@ -2072,7 +2072,7 @@ namespace UltraStation.ViewModels
                 fileName = selectFilePath;
                 WaveFileData waveFileData;
                 // Same tab-limit rule as OpenFileCommandHandler.
-                if (WavePages.Count >= _maxTabCount && WavePages.Take(5).All(page => page.FilePath != fileName))
+                if (WavePages.Count >= _maxTabCount && WavePages.Take(_maxTabCount).All(page => page.FilePath != fileName))
                 {
                     AlertDialogViewModel alertModel = new AlertDialogViewModel()
                     {
@@ -3733,10 +3733,10 @@ namespace UltraStation.ViewModels
                     // 20 and rounded to 2 decimals. For example samples from -3 to 1.5 give 6.
                     if (waveData.Head.Amp == 0)
                     {
-                        float minValue = waveData.Datas.Max();
-                        float maxValue = waveData.Datas.Min();
-                        float magnitude0 = Math.Max(Math.Abs(minValue), Math.Abs(maxValue)) * 2;
-                        waveData.Head.Amp = magnitude0 > 20 ? 20 : magnitude0;
+                        float maxValue = waveData.Datas.Max();
+                        float minValue = waveData.Datas.Min();
+                        float magnitude = Math.Max(Math.Abs(minValue), Math.Abs(maxValue)) * 2;
+                        waveData.Head.Amp = magnitude > 20 ? 20 : magnitude;
                         waveData.Head.Amp = Math.Round(waveData.Head.Amp, 2);
                     }
                 }
@@ -3912,10 +3912,10 @@ namespace UltraStation.ViewModels
                 }
                 else
                 {
-                    float minValue = dataPoints.Max();
-                    float maxValue = dataPoints.Min();
-                    float magnitude0 = Math.Max(Math.Abs(minValue), Math.Abs(maxValue)) * 2;
-                    ampl = magnitude0 > 20 ? 20 : magnitude0;
+                    float maxValue = dataPoints.Max();
+                    float minValue = dataPoints.Min();
+                    float magnitude = Math.Max(Math.Abs(minValue), Math.Abs(maxValue)) * 2;
+                    ampl = magnitude > 20 ? 20 : magnitude;
                 }
 
                 FileHead outHead = new FileHead()
