@@ -2925,15 +2925,15 @@ namespace UltraStation.ViewModels
             try
             {
                 IDialogParameters param = new DialogParameters();
-                WaveItemModel selectedWaveType = new WaveItemModel();
+                WaveItemModel waveParam = new WaveItemModel();
                 if (CurrentPageModel != null)
                 {
                     param.Add("fileId", CurrentPageModel.PageId);
-                    selectedWaveType.FileId = CurrentPageModel.PageId;
-                    selectedWaveType.Offset = CurrentPageModel.CurrentWave.Offset;
-                    selectedWaveType.Amplitude = CurrentPageModel.CurrentWave.Amplitude;
-                    selectedWaveType.SampleRate = CurrentPageModel.CurrentWave.SampleRate;
-                    param.Add("waveParam", selectedWaveType);
+                    waveParam.FileId = CurrentPageModel.PageId;
+                    waveParam.Offset = CurrentPageModel.CurrentWave.Offset;
+                    waveParam.Amplitude = CurrentPageModel.CurrentWave.Amplitude;
+                    waveParam.SampleRate = CurrentPageModel.CurrentWave.SampleRate;
+                    param.Add("waveParam", waveParam);
                 }
                 else
                 {
@@ -3398,14 +3398,13 @@ namespace UltraStation.ViewModels
                                 client = new VisaDeviceManager();
                                 client.SendClearOnConnect = false;
                                 client.DoOpen(usbAddress);
-                                string visaAddr = usbAddress;
                                 if (client.IsConnected)
                                 {
                                     // The second comma-separated field of the identification reply
                                     // is taken as the model and matched exactly against the table.
-                                    List<string> identifyString = new List<string>(client.QueryIdn().Split(','));
+                                    List<string> idnFields = new List<string>(client.QueryIdn().Split(','));
 
-                                    string model = identifyString[1];
+                                    string model = idnFields[1];
                                     ConnectedInstrumentCommandParam = instrumentInfoList.Find(Instrument => Instrument.Model == model);
                                     if (ConnectedInstrumentCommandParam != null)
                                     {
@@ -3426,7 +3425,7 @@ namespace UltraStation.ViewModels
                                         }
 
                                         //增加已知USB仪器
-                                        if (addedInstrumentList.Find(s => s.VisaAddress == visaAddr) == null)
+                                        if (addedInstrumentList.Find(s => s.VisaAddress == usbAddress) == null)
                                         {
 											// 之前没有打开过
                                             InstrumentParam newInstrument = new InstrumentParam()
@@ -3434,7 +3433,7 @@ namespace UltraStation.ViewModels
                                                 ID = Guid.NewGuid().ToString(),
                                                 Model = model,
                                                 ModelName = ConnectedInstrumentCommandParam.ModelName,
-                                                VisaAddress = visaAddr
+                                                VisaAddress = usbAddress
                                             };
                                             // New instruments go to the front of the list, and
                                             // addresses already recorded are not duplicated.
@@ -3445,14 +3444,14 @@ namespace UltraStation.ViewModels
                                     {
                                         Application.Current.Dispatcher.Invoke(() =>
                                         {
-                                            string title = LanguageService.GetInstance().GetLanguageString("Unsupport_Msg", "");
-                                            AlertDialogViewModel evModel = new AlertDialogViewModel()
+                                            string messageFormat = LanguageService.GetInstance().GetLanguageString("Unsupport_Msg", "");
+                                            AlertDialogViewModel alertModel = new AlertDialogViewModel()
                                             {
                                                 Title = USBDiaTitle,
-                                                AlertMsg = string.Format(title, visaAddr)
+                                                AlertMsg = string.Format(messageFormat, usbAddress)
                                             };
                                             IDialogParameters param = new DialogParameters();
-                                            param.Add("viewModel", evModel);
+                                            param.Add("viewModel", alertModel);
                                             _dialogService.ShowDialog("AlertDialog", param, null);
                                         });
                                        
@@ -3497,7 +3496,6 @@ namespace UltraStation.ViewModels
             try
             {
                 string? directory = Path.GetDirectoryName(filePath);
-                string fileName = Path.GetFileName(filePath);
                 relativePath = filePath.Replace('\\', '>');
                 dir = directory!.Replace('\\', '>');
                 folder = Path.GetFileName(directory);
@@ -3820,19 +3818,19 @@ namespace UltraStation.ViewModels
         /// <summary>
         /// Publishes through the Dispatcher because it is called from the worker task.
         /// </summary>
-        public void CloseProgressBar(IEventAggregator _eventAgr)
+        public void CloseProgressBar(IEventAggregator eventAgr)
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                _eventAgr.GetEvent<ProgressCloseEvent>().Publish("ABORT");
+                eventAgr.GetEvent<ProgressCloseEvent>().Publish("ABORT");
             });
         }
 
-        public void FinishProgressBar(IEventAggregator _eventAgr)
+        public void FinishProgressBar(IEventAggregator eventAgr)
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                _eventAgr.GetEvent<ProgressCloseEvent>().Publish("FINISH");
+                eventAgr.GetEvent<ProgressCloseEvent>().Publish("FINISH");
             });
         }
 
