@@ -3564,7 +3564,6 @@ namespace UltraStation.ViewModels
                     }
 
 
-					int isNew = 1;
                     currentWavePage = new WaveItemModel();
                     currentWavePage.FileId = string.IsNullOrEmpty(waveData.FileId) ? filePath : waveData.FileId;
                     currentWavePage.FileName = originalName;
@@ -3572,10 +3571,7 @@ namespace UltraStation.ViewModels
                     currentWavePage.Amplitude = waveFileData.Head.Amp;
                     currentWavePage.SampleRate = waveFileData.Head.SampleRate;
                     currentWavePage.PointsCount = waveData.WavePoints.Count;
-                    if (isNew != 0)
-                    {
-						WavePages.Add(currentWavePage);
-                    }
+                    WavePages.Add(currentWavePage);
 
                 }else
                 {
