@@ -103,7 +103,7 @@ namespace UltraStation.DataModels
                 // Each pass sends one block; restPts counts the points not yet sent.
                 while (restPts > 0)
                 {
-                    int numTmp = 0;
+                    int opcPolls = 0;
                     do
                     {
                         // This polls *OPC? up to 20 times, waiting 50, 100, ... 1000 ms, about
@@ -116,10 +116,10 @@ namespace UltraStation.DataModels
                                 InstrumentReady = true;
                             }
                         }
-                        numTmp++;
-                        Thread.Sleep(50 * numTmp);
+                        opcPolls++;
+                        Thread.Sleep(50 * opcPolls);
                     }
-                    while (InstrumentReady == false && numTmp < 20);
+                    while (InstrumentReady == false && opcPolls < 20);
                     if (InstrumentReady == false)
                     {
                         outMsg = "IO Timeout";

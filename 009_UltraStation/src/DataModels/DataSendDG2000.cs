@@ -19,10 +19,10 @@ namespace UltraStation.DataModels
         /// </summary>
         public override short GetBinaryValue(float v, float vpp, ref InstrumentCommandParam instrumentCommandParam)
         {
-            float f = vpp / 2;
-            float v1 = v / f;
-            float fflag = v1 >= 0 ? instrumentCommandParam.MaxCode : instrumentCommandParam.MaxCode + 1;
-            return (short)(v1 * fflag);
+            float halfVpp = vpp / 2;
+            float normalized = v / halfVpp;
+            float scale = normalized >= 0 ? instrumentCommandParam.MaxCode : instrumentCommandParam.MaxCode + 1;
+            return (short)(normalized * scale);
         }
     }
 }

@@ -17,12 +17,12 @@ namespace UltraStation.DataModels
         /// </summary>
         public override short GetBinaryValue(float v, float vpp, ref InstrumentCommandParam instrumentCommandParam)
         {
-            float f = vpp / 2;
-            float v1 = v / f;
+            float halfVpp = vpp / 2;
+            float normalized = v / halfVpp;
             // Negative samples scale by MaxCode+1 so that -vpp/2 reaches -(MaxCode+1). For
             // example, MaxCode 8191 gives 8191 to -8192.
-            float fflag = v1 >= 0 ? instrumentCommandParam.MaxCode : instrumentCommandParam.MaxCode + 1;
-            return (short)(v1 * fflag);
+            float scale = normalized >= 0 ? instrumentCommandParam.MaxCode : instrumentCommandParam.MaxCode + 1;
+            return (short)(normalized * scale);
         }
     }
 }

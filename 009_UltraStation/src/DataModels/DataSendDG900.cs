@@ -18,12 +18,12 @@ namespace UltraStation.DataModels
         /// </summary>
         public override short GetBinaryValue(float v, float vpp, ref InstrumentCommandParam instrumentCommandParam)
         {
-            float f = vpp / 2;
-            float v1 = v / f;
+            float halfVpp = vpp / 2;
+            float normalized = v / halfVpp;
             // The negative side uses MaxCode+1, so with vpp 2, v -1 and MaxCode 8191 the code is
             // -8192.
-            float fflag = v1 >= 0 ? instrumentCommandParam.MaxCode : instrumentCommandParam.MaxCode + 1;
-            return (short)(v1 * fflag);
+            float scale = normalized >= 0 ? instrumentCommandParam.MaxCode : instrumentCommandParam.MaxCode + 1;
+            return (short)(normalized * scale);
         }
     }
 }

@@ -43,8 +43,8 @@ namespace UltraStation.DataModels
                     {
                         // Each concrete implementer needs a public parameterless constructor. This
                         // instance only supplies the model list from GetInsType.
-                        IDataSendService ts = (IDataSendService)Activator.CreateInstance(item);
-                        senders.Add(new SenderRegistInfo() { SenderType = item, SenderIns = ts.GetInsType() });
+                        IDataSendService sender = (IDataSendService)Activator.CreateInstance(item);
+                        senders.Add(new SenderRegistInfo() { SenderType = item, SenderIns = sender.GetInsType() });
                     }
                 }
             }
@@ -73,10 +73,10 @@ namespace UltraStation.DataModels
         {
             // If a model appears in two senders, the first registered wins. This returns null for
             // unknown models or before IRegist has run.
-            var mSenderType =  senders.FirstOrDefault(s => s.SenderIns.Contains(Intype));
-            if (mSenderType == null) return null;
+            var senderInfo =  senders.FirstOrDefault(s => s.SenderIns.Contains(Intype));
+            if (senderInfo == null) return null;
             // A new sender instance is created on every call.
-            return Activator.CreateInstance(mSenderType.SenderType) as IDataSendService;
+            return Activator.CreateInstance(senderInfo.SenderType) as IDataSendService;
         }
     }
 }
