@@ -29,44 +29,42 @@ namespace UltraStation.Common
         {
             try
             {
-                double _value = point * 1;
-
-                double data = _value;
-                string num = "";
+                double data = point;
+                string unit = "";
 
                 // Values of 1 s or more stay in seconds with no larger prefix. For example, 1500
                 // gives "1500.000".
-                if (data >= 1000/1000)
+                if (data >= 1)
                 {
-                    data = _value;
-                    num = _timerUnitBase;   //秒
+                    data = point;
+                    unit = _timerUnitBase;   //秒
                 }
-                else if (_value * 1000 >= 1)
+                else if (point * _timerRatioMTS >= 1)
                 {
                     // The largest unit giving a value of at least 1 is chosen. For example, 0.0025
                     // gives "2.500m".
-                    data = _value * 1000;
-                    num = _timerUnitM;   //毫秒
+                    data = point * _timerRatioMTS;
+                    unit = _timerUnitM;   //毫秒
                 }
-                else if (_value * 1000000 >= 1)
+                else if (point * _timerRatioUTS >= 1)
                 {
-                    data = _value * 1000000;
-                    num = _timerUnitU;   //微秒
+                    data = point * _timerRatioUTS;
+                    unit = _timerUnitU;   //微秒
                 }
                 else
                 {
                     // Everything below 1 µs lands here. For example, 3e-10 gives "0.300n".
-                    num = _timerUnitN;   //纳秒
-                    data = _value * 1000000000;
+                    unit = _timerUnitN;   //纳秒
+                    data = point * _timerRatioNTS;
                 }
 
                 // Zero reaches the nanosecond branch, so the suffix is cleared to print "0.000".
                 if (data == 0)
                 {
-                    num = "";
+                    unit = "";
                 }
                 // Three decimals, using the current culture's decimal separator.
-                return data.ToString("0.000") + num;
+                return data.ToString("0.000") + unit;
             }
             catch (System.Exception)
             {
