@@ -89,10 +89,10 @@ namespace UltraStation.Services
             {
                 if (item != null)
                 {
-                    ViewModelBase source1 = item.DataContext as ViewModelBase;
-                    if (source1 != null)
+                    ViewModelBase viewModel = item.DataContext as ViewModelBase;
+                    if (viewModel != null)
                     {
-                        source1.ReloadLanguageSource();
+                        viewModel.ReloadLanguageSource();
                     }
                 }
             }

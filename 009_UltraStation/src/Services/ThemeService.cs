@@ -13,7 +13,7 @@ namespace UltraStation.Services
         private static readonly string _themesWhitePath = "pack://Application:,,,/UltraStation;component/Resources/Themes/white/WhiteColorSources.xaml";
         private static readonly string _themesGeneralPath = "pack://Application:,,,/UltraStation;component/Resources/Themes/general/GeneralColorSources.xaml";
 
-        private static readonly string _blacklImagesPath = "pack://Application:,,,/UltraStation;component/Resources/Images/black/ImageSources.xaml";
+        private static readonly string _blackImagesPath = "pack://Application:,,,/UltraStation;component/Resources/Images/black/ImageSources.xaml";
         private static readonly string _whiteImagesPath = "pack://Application:,,,/UltraStation;component/Resources/Images/white/ImageSources.xaml";
         private static readonly string _generalImagesPath = "pack://Application:,,,/UltraStation;component/Resources/Images/black/ImageSources.xaml";
         private static volatile ThemeService _instance = null;
@@ -96,10 +96,10 @@ namespace UltraStation.Services
             {
                 if (item != null)
                 {
-                    ViewModelBase source1 = item.DataContext as ViewModelBase;
-                    if (source1 != null)
+                    ViewModelBase viewModel = item.DataContext as ViewModelBase;
+                    if (viewModel != null)
                     {
-                        source1.ReloadThemeColorSource();
+                        viewModel.ReloadThemeColorSource();
                     }
                 }
             }
@@ -116,20 +116,20 @@ namespace UltraStation.Services
             {
                 Application.Current.Resources = new ResourceDictionary();
             }
-            string targetIamgesPath = _blacklImagesPath;
+            string targetImagesPath = _blackImagesPath;
 
             string removePath = _whiteImagesPath;
             // Only the exact "white" selects white images; anything else gives black.
             if ("white".Equals(themesType))
             {
-                targetIamgesPath = _whiteImagesPath;
-                removePath = _blacklImagesPath;
+                targetImagesPath = _whiteImagesPath;
+                removePath = _blackImagesPath;
             }
-            var found = Application.Current.Resources.MergedDictionaries.FirstOrDefault(s => null != s.Source && s.Source.OriginalString.ToLower().Equals(targetIamgesPath.ToLower()));
+            var found = Application.Current.Resources.MergedDictionaries.FirstOrDefault(s => null != s.Source && s.Source.OriginalString.ToLower().Equals(targetImagesPath.ToLower()));
             if (found == null)
             {
                 ResourceDictionary resourceDictionary = new ResourceDictionary();
-                resourceDictionary.Source = new Uri(targetIamgesPath);
+                resourceDictionary.Source = new Uri(targetImagesPath);
                 Application.Current.Resources.MergedDictionaries.Add(resourceDictionary);
             }
             foreach (var item in Application.Current.Resources.MergedDictionaries)
@@ -144,12 +144,12 @@ namespace UltraStation.Services
             {
                 if (item != null)
                 {
-                    ViewModelBase source1 = item.DataContext as ViewModelBase;
-                    if (source1 != null)
+                    ViewModelBase viewModel = item.DataContext as ViewModelBase;
+                    if (viewModel != null)
                     {
                         // This triggers the image reload only; colour reload stays with
                         // ThemesInit.
-                        source1.ReloadThemeImageSource();
+                        viewModel.ReloadThemeImageSource();
                     }
                 }
             }
