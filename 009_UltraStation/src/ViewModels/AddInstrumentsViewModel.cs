@@ -160,12 +160,12 @@ namespace UltraStation.ViewModels
                 SetProperty(ref _socket, value);
             }
         }
-        private void CheckSocket(string Socket)
+        private void CheckSocket(string value)
         {
-            int SocketAddress;
+            int port;
             // The port must parse as an int from 1 to 65535. "0", "70000" and "abc" are rejected.
             // int.TryParse also allows surrounding spaces and a leading "+".
-            if (!int.TryParse(Socket, out SocketAddress) || SocketAddress < 1 || SocketAddress > 65535)
+            if (!int.TryParse(value, out port) || port < 1 || port > 65535)
             {
                 ErrorsContainer.SetErrors("Socket", new[] { SocketAddressError });
                 return;
@@ -455,7 +455,7 @@ namespace UltraStation.ViewModels
                                 // as it is.
                                 if (ConnectedInstrumentCommandParam.Option == "1" && !string.IsNullOrEmpty(ConnectedInstrumentCommandParam.OptionQuery))
                                 {
-                                    var instrumentCommandParam = instrumentCommandParams.Where((InstrumentCommandParam Instrument) =>
+                                    var sameModelParams = instrumentCommandParams.Where((InstrumentCommandParam Instrument) =>
                                     {
                                         return Instrument.Model == model;
                                     }).ToList();
@@ -463,13 +463,13 @@ namespace UltraStation.ViewModels
                                     // The first entry of the same model whose OptionResponse
                                     // pattern matches the instrument's reply replaces the first
                                     // match. If none matches, the first match stays.
-                                    var Instrument = instrumentCommandParam.Find((InstrumentCommandParam Instrument) =>
+                                    var optionMatch = sameModelParams.Find((InstrumentCommandParam Instrument) =>
                                     {
                                         return (Regex.IsMatch(response, Instrument.OptionResponse));
                                     });
-                                    if (Instrument != null)
+                                    if (optionMatch != null)
                                     {
-                                        ConnectedInstrumentCommandParam = Instrument;
+                                        ConnectedInstrumentCommandParam = optionMatch;
                                     }
                                 }
 
@@ -478,19 +478,19 @@ namespace UltraStation.ViewModels
                                 // the instrument open.
                                 client.DoClose();
 
-                                string AdddeviceinfoPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _addedinstrumentInfoPath);
-                                var AddInstrumentInfos = _jsonTool.ReadJsonStringToArrays<InstrumentParam>(AdddeviceinfoPath);
+                                string addedInfoPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _addedinstrumentInfoPath);
+                                var addedInstruments = _jsonTool.ReadJsonStringToArrays<InstrumentParam>(addedInfoPath);
                                 // The VISA address is the duplicate key. An instrument already in
                                 // the list is not added again, but the dialog still closes with
                                 // OK.
-                                if (AddInstrumentInfos.Find((InstrumentParam s) => s.VisaAddress == VisaAddr)==null)
+                                if (addedInstruments.Find((InstrumentParam s) => s.VisaAddress == VisaAddr)==null)
                                 {
                                     // For LAN entries IpAddress holds the typed IP address.
                                     InstrumentParam instrument = new InstrumentParam() { ID = Guid.NewGuid().ToString(), IpAddress = LanIP, Model = model, ModelName = ConnectedInstrumentCommandParam.ModelName, VisaAddress = VisaAddr };
                                     // New entries go to the front, so the saved list is newest
                                     // first. The whole list is rewritten each time.
-                                    AddInstrumentInfos.Insert(0, instrument);
-                                    _jsonTool.WriteJson(AdddeviceinfoPath, AddInstrumentInfos);
+                                    addedInstruments.Insert(0, instrument);
+                                    _jsonTool.WriteJson(addedInfoPath, addedInstruments);
                                 }
                                 // The caller receives "model", "modelName" and "visa" on an OK
                                 // result.
@@ -568,30 +568,30 @@ namespace UltraStation.ViewModels
                             {
                                 if (ConnectedInstrumentCommandParam.Option == "1" && !string.IsNullOrEmpty(ConnectedInstrumentCommandParam.OptionQuery))
                                 {
-                                    var instrumentCommandParam = instrumentCommandParams.Where((InstrumentCommandParam Instrument) =>
+                                    var sameModelParams = instrumentCommandParams.Where((InstrumentCommandParam Instrument) =>
                                     {
                                         return Instrument.Model == modelgpib;
                                     }).ToList();
                                     string response = client.Query(ConnectedInstrumentCommandParam.OptionQuery, true);
-                                    var Instrument = instrumentCommandParam.Find((InstrumentCommandParam Instrument) =>
+                                    var optionMatch = sameModelParams.Find((InstrumentCommandParam Instrument) =>
                                     {
                                         return (Regex.IsMatch(response, Instrument.OptionResponse));
                                     });
-                                    if (Instrument != null)
+                                    if (optionMatch != null)
                                     {
-                                        ConnectedInstrumentCommandParam = Instrument;
+                                        ConnectedInstrumentCommandParam = optionMatch;
                                     }
                                 }
                                 client.DoClose();
-                                string AdddeviceinfoPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _addedinstrumentInfoPath);
-                                var AddInstrumentInfos = _jsonTool.ReadJsonStringToArrays<InstrumentParam>(AdddeviceinfoPath);
-                                if (AddInstrumentInfos.Find((InstrumentParam s) => s.VisaAddress == VisaAddr)==null)
+                                string addedInfoPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _addedinstrumentInfoPath);
+                                var addedInstruments = _jsonTool.ReadJsonStringToArrays<InstrumentParam>(addedInfoPath);
+                                if (addedInstruments.Find((InstrumentParam s) => s.VisaAddress == VisaAddr)==null)
                                 {
                                     // For GPIB entries IpAddress holds the board name (GpibID),
                                     // not an IP address.
                                     InstrumentParam instrument = new InstrumentParam() { ID = Guid.NewGuid().ToString(), IpAddress = GpibID, Model = modelgpib, ModelName = ConnectedInstrumentCommandParam.ModelName, VisaAddress = VisaAddr };
-                                    AddInstrumentInfos.Insert(0, instrument);
-                                    _jsonTool.WriteJson(AdddeviceinfoPath, AddInstrumentInfos);
+                                    addedInstruments.Insert(0, instrument);
+                                    _jsonTool.WriteJson(addedInfoPath, addedInstruments);
                                 }
                                 // Here only "model" and "visa" are passed, with no "modelName" as
                                 // in the LAN branch.
