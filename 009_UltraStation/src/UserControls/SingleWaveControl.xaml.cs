@@ -214,19 +214,19 @@ namespace UltraStation.UserControls
 
                         wMax = DataPoints.Max(x => x.Y);
                         wMin = DataPoints.Min(x => x.Y);
-                        double rest = wMax - wMin;
+                        double spread = wMax - wMin;
                         // Flat data has no spread, so the configured limits give the range. With
                         // MaxYPoint 1 and MinYPoint 0 the range is 1 - (-1) = 2, so the step is
                         // 0.3.
-                        if (rest <= 0)
+                        if (spread <= 0)
                         {
-                            rest = MaxYPoint - (MinYPoint == 0 ? -MaxYPoint : MinYPoint);
+                            spread = MaxYPoint - (MinYPoint == 0 ? -MaxYPoint : MinYPoint);
                         }
                         // About six grid intervals over the data, rounded to one decimal: Y from
                         // -0.3 to 0.9 gives 1.2 / 6 = 0.2.
-                        toStep = rest / 6;
+                        toStep = spread / 6;
                         step = Math.Round(toStep, 1);
-                        if (rest <= 0)
+                        if (spread <= 0)
                         {
                             step = 0.2;
                         }
@@ -315,7 +315,7 @@ namespace UltraStation.UserControls
         {
             lock (modelLock)  // 进入锁定状态
             {
-                MyPlotModel.PlotAreaBorderColor = ConvrtFromBrush(PlotAreaBorderColor);
+                MyPlotModel.PlotAreaBorderColor = ConvertFromBrush(PlotAreaBorderColor);
                 MyPlotModel.InvalidatePlot(true);
             }
         }
@@ -338,7 +338,7 @@ namespace UltraStation.UserControls
         {
             lock (modelLock)  // 进入锁定状态
             {
-                MyPlotModel.PlotAreaBackground = ConvrtFromBrush(PlotAreaBackground);
+                MyPlotModel.PlotAreaBackground = ConvertFromBrush(PlotAreaBackground);
                 MyPlotModel.InvalidatePlot(true);
             }
         }
@@ -363,7 +363,7 @@ namespace UltraStation.UserControls
             lock (modelLock)  // 进入锁定状态
             {
                 // Labels and tick lines of both axes share the one colour.
-                OxyColor color = ConvrtFromBrush(AxisLinearColor);
+                OxyColor color = ConvertFromBrush(AxisLinearColor);
                 XLinearAxis.TextColor = color;
                 XLinearAxis.TicklineColor = color;
                 YLinearAxis.TextColor = color;
@@ -392,7 +392,7 @@ namespace UltraStation.UserControls
         {
             lock (modelLock)  // 进入锁定状态
             {
-                OxyColor color = ConvrtFromBrush(WaveColor);
+                OxyColor color = ConvertFromBrush(WaveColor);
                 _lineSeries.Color = color;
                 MyPlotModel.InvalidatePlot(true);
             }
@@ -418,7 +418,7 @@ namespace UltraStation.UserControls
         {
             lock (modelLock)  // 进入锁定状态
             {
-                OxyColor color = ConvrtFromBrush(GridLineColor);
+                OxyColor color = ConvertFromBrush(GridLineColor);
                 // Only major gridlines are recoloured; minor gridlines are hidden on both axes.
                 XLinearAxis.MajorGridlineColor = color;
                 YLinearAxis.MajorGridlineColor = color;
@@ -439,7 +439,7 @@ namespace UltraStation.UserControls
         /// A solid brush's text form is its hex colour, which OxyColor.Parse reads. A null brush,
         /// empty text or text that does not parse gives Transparent.
         /// </summary>
-        private OxyColor ConvrtFromBrush(Brush brush)
+        private OxyColor ConvertFromBrush(Brush brush)
         {
             try
             {
@@ -528,15 +528,15 @@ namespace UltraStation.UserControls
                 return 1;
             } 
             
-            int phystim = 10;
+            int gridIntervals = 10;
 
-            if (series.Points.Count < phystim)
+            if (series.Points.Count < gridIntervals)
             {
                 return (series.Points[series.Points.Count - 1].X - series.Points[0].X) / series.Points.Count;
             }
             else
             {
-                return (series.Points[series.Points.Count - 1].X - series.Points[0].X) / phystim;
+                return (series.Points[series.Points.Count - 1].X - series.Points[0].X) / gridIntervals;
             }
         }
         #endregion

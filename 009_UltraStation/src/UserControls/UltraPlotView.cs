@@ -10,7 +10,7 @@ namespace UltraStation.UserControls
     {
         private DateTime _lastScrollTime = DateTime.Now;
         private double _lastVelocity = 0;
-        private const int MouseWheelEventInterval = 500;
+        private const int MaxWheelAcceleration = 500;
 
         protected override void OnMouseWheel(MouseWheelEventArgs e)
         {
@@ -27,7 +27,7 @@ namespace UltraStation.UserControls
 
                 // A notch is dropped when the velocity change per second reaches 500. Example: 120
                 // after 0.1 s from rest gives 1200, then 12000 per second, so it is dropped.
-                if (Math.Abs((currentVelocity - _lastVelocity) / timeDelta) >= MouseWheelEventInterval)
+                if (Math.Abs((currentVelocity - _lastVelocity) / timeDelta) >= MaxWheelAcceleration)
                 {
                     e.Handled = true; // Ignore this event
                     return;

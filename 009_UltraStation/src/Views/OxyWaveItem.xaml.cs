@@ -74,10 +74,10 @@ namespace UltraStation.Views
         // 当鼠标滚轮事件发生时，判断是否放开缩放事件。
         private void MPlotView_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
-            OxyWaveItemViewModel OxyWaveItemViewModel = this.DataContext as OxyWaveItemViewModel;
+            OxyWaveItemViewModel viewModel = this.DataContext as OxyWaveItemViewModel;
 
             // 缩放后停留在标尺对应的细节范围，不能继续往左下方向缩放
-            if (OxyWaveItemViewModel.IsZoomResetToDefaultRatio && e.Delta < 0)
+            if (viewModel.IsZoomResetToDefaultRatio && e.Delta < 0)
             {
                 e.Handled = true;
                 return;
@@ -85,7 +85,7 @@ namespace UltraStation.Views
 
             // Past the critical value, a positive step rebinds wheel zoom. The first negative step
             // unbinds it and reloads the locked point, and later negative steps are swallowed.
-            if (OxyWaveItemViewModel.IsZoomOutBeyondCriticalValue)
+            if (viewModel.IsZoomOutBeyondCriticalValue)
             {
                 if (e.Delta > 0)
                 {
@@ -100,7 +100,7 @@ namespace UltraStation.Views
                     MPlotView.Controller.Unbind(PlotCommands.ZoomWheel);
                     IsMouseWheelUnbind = true;
 
-                    OxyWaveItemViewModel.MainViewZoomLockedPointReload();
+                    viewModel.MainViewZoomLockedPointReload();
                     e.Handled = true;
                     return;
                 }
@@ -198,7 +198,6 @@ namespace UltraStation.Views
                 var rectangle = sender as Rectangle;
                 var parentCanvas = VisualTreeHelper.GetParent(rectangle) as Canvas;
                 Point currentPoint = e.GetPosition(parentCanvas);
-                Point p2 = e.GetPosition(rectangle);
 
                 // Horizontal position is clamped to the canvas. With a 400 wide canvas and a 100
                 // wide frame, a left of 350 becomes 300 and -20 becomes 0.
