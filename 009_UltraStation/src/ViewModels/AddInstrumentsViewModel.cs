@@ -269,9 +269,9 @@ namespace UltraStation.ViewModels
         public string GpibPriAddr
         {
             get { return _gpibPriAddr; }
-            // HasEmpty has no setter of its own, so its change is raised from the primary address
-            // setter.
-            set { SetProperty(ref _gpibPriAddr, value); RaisePropertyChanged("HasEmpty"); }
+            // HasPrimaryAddress has no setter of its own, so its change is raised from the primary
+            // address setter.
+            set { SetProperty(ref _gpibPriAddr, value); RaisePropertyChanged("HasPrimaryAddress"); }
         }
         private string _gpibSecAddr;
         public string GpibSecAddr
@@ -288,7 +288,7 @@ namespace UltraStation.ViewModels
             }
             set { SetProperty(ref _gpibSecAddr, value); }
         }
-        public bool HasEmpty
+        public bool HasPrimaryAddress
         {
             // This is true when a primary GPIB address has been entered.
             get { return !string.IsNullOrEmpty(_gpibPriAddr); }
