@@ -382,7 +382,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
             ErrorInfo msg = new ErrorInfo();
             string errMsg = "";
 
-            double ampltuMg = -1.0;
+            double amplitudeTemp = -1.0;
             double ampltude = -1.0;
 
             // The reference amplitude is checked against the current Amplitude. Amplitude must
@@ -391,12 +391,12 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
             if (controlKey == "BaseAmplitude")
             {
                 //幅度值
-                if (waveParamsIn.TryGetValue("Amplitude", out object _double))
+                if (waveParamsIn.TryGetValue("Amplitude", out object _objResultAmplitude))
                 {
-                    if (_double != null && double.TryParse(_double.ToString(), out ampltuMg))
+                    if (_objResultAmplitude != null && double.TryParse(_objResultAmplitude.ToString(), out amplitudeTemp))
                     {
                         //幅度初步检查
-                        ampltude = (ampltuMg > 0 && ampltuMg <= 20) ? ampltuMg : ampltude;
+                        ampltude = (amplitudeTemp > 0 && amplitudeTemp <= 20) ? amplitudeTemp : ampltude;
                     }
                 }
 
@@ -545,9 +545,9 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
             // MToneStart ≤ (SampleRate ÷ 2.5)
             double sampleRate = -1;
             double sampleRateTemp = -1;
-            if (waveParamsIn.TryGetValue("SampleRate", out object _odubleResultSampleRate))
+            if (waveParamsIn.TryGetValue("SampleRate", out object _objResultSampleRate))
             {
-                if (_odubleResultSampleRate != null && double.TryParse(_odubleResultSampleRate.ToString(), out sampleRateTemp))
+                if (_objResultSampleRate != null && double.TryParse(_objResultSampleRate.ToString(), out sampleRateTemp))
                 {
                     // SampleRate is accepted only between 1,000 and 50,000,000. Anything else,
                     // including unparsable text, leaves it at -1, and both MToneStart and MToneNum
@@ -556,10 +556,10 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                 }
             }
 
-            // Despite its name, this is the upper limit for MToneStart: SampleRate / 2.5. For
+            // This is the upper limit for MToneStart: SampleRate / 2.5. For
             // example, 1,000,000 gives 400,000. If SampleRate was rejected it stays at -1, so this
             // becomes -0.4 and no start value can pass.
-            var minFreq = sampleRate / 2.5;
+            var maxStartFreq = sampleRate / 2.5;
 
             double mToneStart = -1;
             double mToneStartTemp = -1;
@@ -572,7 +572,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                         // mToneStart keeps -1 unless the entry matches the numeric pattern, is at
                         // least 400, SampleRate is valid, and the entry is no higher than
                         // SampleRate / 2.5. Later checks rely on -1 meaning "not usable".
-                        mToneStart = (mToneStartTemp >= 400 && sampleRate > 0 && mToneStartTemp <= minFreq) ? mToneStartTemp : mToneStart;
+                        mToneStart = (mToneStartTemp >= 400 && sampleRate > 0 && mToneStartTemp <= maxStartFreq) ? mToneStartTemp : mToneStart;
                     }
                 }
             }
@@ -593,23 +593,23 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                     // When SampleRate / 2.5 is 400 or less, no start frequency can satisfy both
                     // bounds. A fixed message is used instead of one quoting the ceiling. For
                     // example, 1,000 Hz gives a ceiling of 400, which allows only exactly 400.
-                    if (minFreq > 400)
+                    if (maxStartFreq > 400)
                     {
-                        errMsg = string.Format(language.Contains("cn") ? Resource.MTone_Start_Invalid_cn : Resource.MTone_Start_Invalid_en, minFreq);
+                        errMsg = string.Format(language.Contains("cn") ? Resource.MTone_Start_Invalid_cn : Resource.MTone_Start_Invalid_en, maxStartFreq);
                     }
                     else
                     {
                         errMsg = language.Contains("cn") ? Resource.MTone_Start_Invalid_Fix_cn : Resource.MTone_Start_Invalid_Fix_en;
                     }
 
-                    if (mToneStart >= 400 && mToneStart <= minFreq)
+                    if (mToneStart >= 400 && mToneStart <= maxStartFreq)
                     {
                         errMsg = "";
                     }
 
                     msg.message = errMsg;
                     msg.min = 400;
-                    msg.max = minFreq;
+                    msg.max = maxStartFreq;
                     errInfos.Add(controlKey, msg);
                     return errInfos;
                 }
@@ -650,9 +650,9 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
 
             int nMToneNum = -1;
             int nMToneNumTemp = -1;
-            if (waveParamsIn.TryGetValue("MToneNum", out object _objResult))
+            if (waveParamsIn.TryGetValue("MToneNum", out object _objResultMToneNum))
             {
-                if (_objResult != null && int.TryParse(_objResult.ToString(), out nMToneNumTemp))
+                if (_objResultMToneNum != null && int.TryParse(_objResultMToneNum.ToString(), out nMToneNumTemp))
                 {
                     // Tone count outside 1 to 30 is treated the same as unparsable input (-1).
                     nMToneNum = (nMToneNumTemp >= 1 && nMToneNumTemp <= 30) ? nMToneNumTemp : nMToneNum;
@@ -664,7 +664,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                 // The tone count is only judged after start and spacing are themselves in range,
                 // because maxTone is derived from both. An out-of-range start or spacing is
                 // reported under the MToneNum key without min/max.
-                if (!(mToneStart >= 400 && mToneStart <= minFreq))
+                if (!(mToneStart >= 400 && mToneStart <= maxStartFreq))
                 {
                     errMsg = language.Contains("cn") ? Resource.MTone_Start_Incorrect_cn : Resource.MTone_Start_Incorrect_en;
                     msg.message = errMsg;
@@ -685,7 +685,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                 // capped at 30. Example: SampleRate 1,000,000 gives a ceiling of 400,000. With a
                 // start of 10,000 and spacing of 1,000, (400,000 − 10,000) / 1,000 + 1 = 391,
                 // which is capped to 30.
-                long maxTone = (long)((minFreq - mToneStart) / dMToneSpace + 1);
+                long maxTone = (long)((maxStartFreq - mToneStart) / dMToneSpace + 1);
                 maxTone = Math.Min(maxTone, 30);
                 string errMsgTemp = "";
                 if (maxTone > 1)
