@@ -65,8 +65,8 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
 
             // SampleRate is added only if it is not already in the list, to avoid adding it twice.
             // Changing it affects both width lists because the minimum width is one sample period.
-            var paraWSize = WaveParameters.FirstOrDefault(s => s.ParameterKey.Equals("SampleRate", StringComparison.OrdinalIgnoreCase));
-            if (paraWSize == null)
+            var sampleRateParameter = WaveParameters.FirstOrDefault(s => s.ParameterKey.Equals("SampleRate", StringComparison.OrdinalIgnoreCase));
+            if (sampleRateParameter == null)
             {
                 WaveParameters.Add(new WaveParameter()
                 {
@@ -257,9 +257,9 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
             if (pulseNum != lpulseTimes.Length)
             {
                 generateResult.IsSeccess = true;
-                float[] waveDataPoints1 = new float[4096];
-                Array.Fill(waveDataPoints1, 0);
-                generateResult.WavePoints = waveDataPoints1;
+                float[] zeroWavePoints = new float[4096];
+                Array.Fill(zeroWavePoints, 0);
+                generateResult.WavePoints = zeroWavePoints;
                 return generateResult;
             }
             //库接收单位为nS
@@ -364,17 +364,17 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
             }
 
             int pulseParam = -1;
-            if (waveParamsIn.TryGetValue("PulseParam", out var ppo))
+            if (waveParamsIn.TryGetValue("PulseParam", out var pulseParamValue))
             {
                 // The direct cast needs the value to be stored as a boxed int. Any other stored
                 // type throws InvalidCastException.
-                pulseParam = (int)ppo;
+                pulseParam = (int)pulseParamValue;
             }
 
             double sampleRate = -1;
-            if (waveParamsIn.TryGetValue("SampleRate", out var srO))
+            if (waveParamsIn.TryGetValue("SampleRate", out var sampleRateValue))
             {
-                double.TryParse(srO.ToString(), out sampleRate);
+                double.TryParse(sampleRateValue.ToString(), out sampleRate);
             }
 
             // A missing or non-positive sample rate stops all later checks and is reported under
@@ -400,15 +400,15 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
             {
                 long.TryParse(waveSizeO.ToString(), out totalNum);
             }
-            maxTime = 1.0 * minTime * totalNum;
-            double[] paramValues = null;
-            if (waveParamsIn.TryGetValue("HPulseTime", out var formatParamValue))
+            maxTime = minTime * totalNum;
+            double[] hPulseTimes = null;
+            if (waveParamsIn.TryGetValue("HPulseTime", out var hPulseTimeValue))
             {
                 try
                 {
                     // HPulseTime must be stored as a double[]. If the cast fails or the key is
                     // missing, the error is reported with the one-sample-to-full-waveform range.
-                    paramValues = (double[])formatParamValue;
+                    hPulseTimes = (double[])hPulseTimeValue;
                 }
                 catch (Exception)
                 {
@@ -432,14 +432,14 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                 return keyValuePairs;
             }
 
-            double[] paramValues2 = null;
-            if (waveParamsIn.TryGetValue("LPulseTime", out var formatParamValue2))
+            double[] lPulseTimes = null;
+            if (waveParamsIn.TryGetValue("LPulseTime", out var lPulseTimeValue))
             {
                 try
                 {
                     // LPulseTime follows the same rule as HPulseTime and must be stored as a
                     // double[].
-                    paramValues2 = (double[])formatParamValue2;
+                    lPulseTimes = (double[])lPulseTimeValue;
                 }
                 catch (Exception)
                 {
@@ -464,7 +464,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
             }
             if (controlKey == paramPulseNUM)
             {
-                double remainTime = 0;
+                double totalTime = 0;
                 msg = "";
                 // A count outside 2..30 is replaced by 30 for this scan, so the scan can still
                 // find how many pulses fit.
@@ -476,9 +476,9 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                     // maxTime, maxpuNum becomes that pulse's index, which is the number of pulses
                     // that fit completely. For example, with all widths at 1e-5 and maxTime
                     // 4.096e-4, the total passes the limit at i = 20, so maxpuNum becomes 20.
-                    remainTime += i < paramValues.Length ? paramValues[i] : 1e-5;
-                    remainTime += i < paramValues2.Length ? paramValues2[i] : 1e-5;
-                    if (remainTime > maxTime)
+                    totalTime += i < hPulseTimes.Length ? hPulseTimes[i] : 1e-5;
+                    totalTime += i < lPulseTimes.Length ? lPulseTimes[i] : 1e-5;
+                    if (totalTime > maxTime)
                     {
                         maxpuNum = i;
                         break;
@@ -521,15 +521,15 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                     {
                         continue;
                     }
-                    existTime += width(paramValues, i);
-                    existTime += width(paramValues2, i);
+                    existTime += width(hPulseTimes, i);
+                    existTime += width(lPulseTimes, i);
                 }
                 double remainTime = maxTime - existTime;
                 if (controlKey == "HPulseTime")
                 {
                     // The edited pulse's low width is taken out of the remaining budget, so pl is
                     // the largest high width that still fits in the waveform.
-                    var pl = remainTime - width(paramValues2, pulseParam);
+                    var pl = remainTime - width(lPulseTimes, pulseParam);
 
                     // If there is no room left, the allowed range is reported as 0..0, so the
                     // message shows no valid value.
@@ -539,7 +539,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                         maxTime = 0;
                         msg = string.Format(language.Contains("cn") ? Resource.MPulse_HPulseTime_Invalid_cn : Resource.MPulse_HPulseTime_Invalid_en, minTime, maxTime);
                     }
-                    else if (width(paramValues, pulseParam) <= pl && width(paramValues, pulseParam) >= minTime)
+                    else if (width(hPulseTimes, pulseParam) <= pl && width(hPulseTimes, pulseParam) >= minTime)
                     {
                         maxTime = pl;
                         msg = "";
@@ -558,7 +558,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                 {
                     // This mirrors the high-width case: the edited pulse's high width is taken
                     // out, so pl is the largest low width that still fits.
-                    var pl = remainTime - width(paramValues, pulseParam);
+                    var pl = remainTime - width(hPulseTimes, pulseParam);
 
                     if (pl <= 0)
                     {
@@ -566,7 +566,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                         maxTime = 0;
                         msg = string.Format(language.Contains("cn") ? Resource.MPulse_LPulseTime_Invalid_cn : Resource.MPulse_LPulseTime_Invalid_en, minTime, maxTime);
                     }
-                    else if (width(paramValues2, pulseParam) <= pl && width(paramValues2, pulseParam) >= minTime)
+                    else if (width(lPulseTimes, pulseParam) <= pl && width(lPulseTimes, pulseParam) >= minTime)
                     {
                         maxTime = pl;
                         msg = "";
