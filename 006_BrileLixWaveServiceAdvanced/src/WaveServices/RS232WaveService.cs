@@ -311,11 +311,9 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
 
             // Reads two characters per byte, in order. An empty string after the prefix produces
             // an empty array.
-            var bytes = Enumerable.Range(0, hexString.Length / 2)
+            return Enumerable.Range(0, hexString.Length / 2)
                                   .Select(i => (sbyte)Convert.ToByte(hexString.Substring(i * 2, 2), 16))
                                   .ToArray();
-
-            return bytes;
         }
 
         public static bool IsValidHex(string hexString)
@@ -391,7 +389,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                 // The baud rate limit is half the sample rate. Example: 1 MHz gives 500000. The
                 // 500e6 fallback only applies when sampleRate is not positive, and that case is
                 // handled separately for BPS below.
-                double maxcarryfreq = sampleRate > 0 ? sampleRate / 2 : 500e6;
+                double maxBaudRate = sampleRate > 0 ? sampleRate / 2 : 500e6;
                 if (controlKey == "BPS")
                 {
                     // Without a valid sample rate, BPS cannot be checked, so the sample rate error
@@ -401,41 +399,41 @@ namespace BrileLix.WaveServiceAdvanced.WaveServices
                         err = language.Contains("cn") ? Resource.SRate_Incorrect_cn : Resource.SRate_Incorrect_en;
                         errorInfo.message = err;
                         errorInfo.min = 500;
-                        errorInfo.max = maxcarryfreq;
+                        errorInfo.max = maxBaudRate;
                         errors.Add(controlKey, errorInfo);
                         return errors;
                     }
                     else
                     {
-                        long carrySel = -1;
-                        err = string.Format(language.Contains("cn") ? Resource.RS232_BPS_Invalid_cn : Resource.RS232_BPS_Invalid_en, maxcarryfreq);
+                        long baudRate = -1;
+                        err = string.Format(language.Contains("cn") ? Resource.RS232_BPS_Invalid_cn : Resource.RS232_BPS_Invalid_en, maxBaudRate);
                         // When half the sample rate is 500 or less (a sample rate up to 1000), no
                         // baud rate can satisfy both 500 ≤ BPS and BPS ≤ limit except exactly 500.
-                        if (maxcarryfreq <= 500)
+                        if (maxBaudRate <= 500)
                         {
                             err = string.Format(language.Contains("cn") ? Resource.RS232_BPS_Min_cn : Resource.RS232_BPS_Min_en);
                         }
                         if (waveParamsIn[controlKey] != null &&
-                            long.TryParse(waveParamsIn[controlKey].ToString(), out carrySel))
+                            long.TryParse(waveParamsIn[controlKey].ToString(), out baudRate))
                         {
-                            if (carrySel > maxcarryfreq)
+                            if (baudRate > maxBaudRate)
                             {
                                 //载波频率小于等于500时，  载波频率 小于等于 基带速率的两倍， 必定报错了。
-                                if (maxcarryfreq <= 500)
+                                if (maxBaudRate <= 500)
                                 {
                                     err = string.Format(language.Contains("cn") ? Resource.RS232_BPS_Max_cn : Resource.RS232_BPS_Max_en);
                                 }
                             }
                             // A value is accepted only when 500 ≤ BPS ≤ sampleRate/2. Anything
                             // else keeps the message chosen above.
-                            if (carrySel >= 500 && carrySel <= maxcarryfreq)
+                            if (baudRate >= 500 && baudRate <= maxBaudRate)
                             {
                                 err = "";
                             }
                         }
                         errorInfo.message = err;
                         errorInfo.min = 500;
-                        errorInfo.max = maxcarryfreq;
+                        errorInfo.max = maxBaudRate;
                         errors.Add(controlKey, errorInfo);
                         return errors;
                     }
