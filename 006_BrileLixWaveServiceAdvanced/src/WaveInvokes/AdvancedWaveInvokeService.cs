@@ -11,8 +11,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveInvokes
         public static float[] GenerateRS232(double FS, int BPS, double Voltage, double Offset, int DataLen, int Verify, double StopLen, int Endian, sbyte[] Data)
         {
             WaveAdvancedInvoke invoke = new WaveAdvancedInvoke();
-            var result = invoke.TryGenerateRS232(FS, BPS, Voltage, Offset, DataLen, Verify, StopLen, Endian, Data);
-            return result;
+            return invoke.TryGenerateRS232(FS, BPS, Voltage, Offset, DataLen, Verify, StopLen, Endian, Data);
         }
         #endregion
 
@@ -26,7 +25,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveInvokes
         {
             WaveAdvancedInvoke invoke = new WaveAdvancedInvoke();
             float[] data = new float[WaveSize];
-            var result = invoke.TryGenerateMTone(WaveSize, FS, Voltage, BaseVoltage, Offset, MtoneNum, MtoneStart, MtoneSpace, MtoneDB, MtonePhase, MtoneStatus, data);
+            invoke.TryGenerateMTone(WaveSize, FS, Voltage, BaseVoltage, Offset, MtoneNum, MtoneStart, MtoneSpace, MtoneDB, MtonePhase, MtoneStatus, data);
 
             return data;
         }
@@ -38,7 +37,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveInvokes
         {
             WaveAdvancedInvoke invoke = new WaveAdvancedInvoke();
             float[] data = new float[WaveSize];
-            var result = invoke.TryGenerateMToneByQiqiu(WaveSize, FS, Voltage, BaseVoltage, Offset, MtoneNum, MtoneStart, MtoneSpace, MtoneDB, MtonePhase, MtoneStatus, data);
+            invoke.TryGenerateMToneByQiqiu(WaveSize, FS, Voltage, BaseVoltage, Offset, MtoneNum, MtoneStart, MtoneSpace, MtoneDB, MtonePhase, MtoneStatus, data);
             return data;
         }
         #endregion
@@ -60,7 +59,7 @@ namespace BrileLix.WaveServiceAdvanced.WaveInvokes
             // arguments. Offset is not passed to the sizing call.
             int WaveSize = invoke.TryGenerateMPluseSize(FS, Voltage, PulseNUM, DelayNum, Ps32HPulse, Ps32LPulse);
             float[] data = new float[WaveSize];
-            var result = invoke.TryGenerateMPluse(FS, Voltage, Offset, PulseNUM, DelayNum, Ps32HPulse, Ps32LPulse, data);
+            invoke.TryGenerateMPluse(FS, Voltage, Offset, PulseNUM, DelayNum, Ps32HPulse, Ps32LPulse, data);
             return data;
         }
         #endregion
