@@ -54,11 +54,11 @@ namespace BrileLix.Math.Common.Utility
                 {
                     // Index 0 also covers minIndex/maxIndex 0, which the window test below never
                     // reaches.
-                    sampleWaveData.Add((float)sourcesWave[i]);     //第一个点保留
+                    sampleWaveData.Add(sourcesWave[i]);     //第一个点保留
                 }
                 else if (i == targetLength - 1)
                 {
-                    sampleWaveData.Add((float)sourcesWave[sourcesLen - 1]);    //最后一个点保留
+                    sampleWaveData.Add(sourcesWave[sourcesLen - 1]);    //最后一个点保留
                 }
                 else
                 {
@@ -68,16 +68,16 @@ namespace BrileLix.Math.Common.Utility
                     // The extreme value is added alongside the interpolated point when it falls in
                     // the window, so the list can end up longer than targetLength.
                     if (minIndex >= indexMin && minIndex < indexMax)
-                        sampleWaveData.Add((float)minValue);
+                        sampleWaveData.Add(minValue);
                     if (maxIndex >= indexMin && maxIndex < indexMax)
-                        sampleWaveData.Add((float)maxValue);
+                        sampleWaveData.Add(maxValue);
                     var y0 = (double)sourcesWave[indexMin];
-                    var nextY = (float)(sourcesWave[indexMax] - y0);
+                    var deltaY = (float)(sourcesWave[indexMax] - y0);
                     // Linear interpolation between the samples at floor and ceiling of the source
                     // position; at an integer position the two are equal and the source value is
                     // returned.
-                    var dd1 = y0 + nextY * (i * sampleInter - indexMin);
-                    sampleWaveData.Add((float)dd1);
+                    var interpolated = y0 + deltaY * (i * sampleInter - indexMin);
+                    sampleWaveData.Add((float)interpolated);
                 }
             }
 
@@ -116,9 +116,9 @@ namespace BrileLix.Math.Common.Utility
                 g[i] = 3.0f * (lambda[i] * d[i - 1] + mu[i] * d[i]);
             }
 
-            double[] Ys = new double[N];
-            double[] Ds = new double[N];
-            double[] Es = new double[N];
+            double[] sweepFactors = new double[N];
+            double[] sweepValues = new double[N];
+            double[] slopes = new double[N];
             double g0 = 0, gn = 0;//补偿边界
 
             // End slopes are the one-sided secant slopes; only gn is used, while the left end uses
@@ -130,24 +130,24 @@ namespace BrileLix.Math.Common.Utility
             g[1] -= lambda[1] * 3 * d[0] / 2;
             g[N - 2] -= mu[N - 2] * gn;
 
-            Ys[1] = mu[1] / 2.0f;
+            sweepFactors[1] = mu[1] / 2.0f;
             for (int i = 2; i < N - 2; i++)
             {
-                Ys[i] = mu[i] / (2.0f - Ys[i - 1] * lambda[i]);
+                sweepFactors[i] = mu[i] / (2.0f - sweepFactors[i - 1] * lambda[i]);
             }
-            Ds[1] = g[1] / 2.0f;
+            sweepValues[1] = g[1] / 2.0f;
             for (int i = 2; i < N - 1; i++)
             {
-                Ds[i] = (g[i] - lambda[i] * Ds[i - 1]) / (2.0f - lambda[i] * Ys[i - 1]);
+                sweepValues[i] = (g[i] - lambda[i] * sweepValues[i - 1]) / (2.0f - lambda[i] * sweepFactors[i - 1]);
             }
 
-            Es[N - 2] = Ds[N - 2];
+            slopes[N - 2] = sweepValues[N - 2];
             for (int i = N - 3; i > 0; i--)
             {
-                Es[i] = (Ds[i] - Ys[i] * Es[i + 1]);
+                slopes[i] = (sweepValues[i] - sweepFactors[i] * slopes[i + 1]);
             }
-            Es[0] = 3 * d[0] / 2;
-            Es[N - 1] = gn;
+            slopes[0] = 3 * d[0] / 2;
+            slopes[N - 1] = gn;
 
             int numCount = xs.Length;
             float[] ys = new float[numCount];
@@ -177,16 +177,15 @@ namespace BrileLix.Math.Common.Utility
                 else
                 {
                     // Hermite basis: t1 and t3 are normalized distances to the right and left
-                    // knots, and Es holds the slope at each knot.
+                    // knots, and slopes holds the slope at each knot.
                     double t1 = (xs[i] - points[j + 1].x) / (points[j].x - points[j + 1].x);
                     double t2 = t1 * t1;
                     double t3 = (xs[i] - points[j].x) / (points[j + 1].x - points[j].x);
                     t3 = t3 * t3;
-                    double val1 = t2 * (1.0f + 2.0f * (xs[i] - points[j].x) / (points[j + 1].x - points[j].x)) * points[j].y
+                    double valueTerms = t2 * (1.0f + 2.0f * (xs[i] - points[j].x) / (points[j + 1].x - points[j].x)) * points[j].y
                         + t3 * (1.0f + 2.0f * (xs[i] - points[j + 1].x) / (points[j].x - points[j + 1].x)) * points[j + 1].y;
-                    double val2 = t2 * (xs[i] - points[j].x) * Es[j] + t3 * (xs[i] - points[j + 1].x) * Es[j + 1];
-                    val2 = val1 + val2;
-                    ys[i] = (float)val2;
+                    double slopeTerms = t2 * (xs[i] - points[j].x) * slopes[j] + t3 * (xs[i] - points[j + 1].x) * slopes[j + 1];
+                    ys[i] = (float)(valueTerms + slopeTerms);
                 }
             }
             return ys;
