@@ -25,13 +25,12 @@ namespace BrileLix.Math.WaveFiles
             // Starts as the file length in bytes; the branch below turns it into a sample count
             // before the read loop.
             int dataCount = (int)fs.Length;
-            byte[] lengthBuffer = reader.ReadBytes(4);
-            string textHeader = Encoding.UTF8.GetString(lengthBuffer);
+            byte[] firstBytes = reader.ReadBytes(4);
+            string textHeader = Encoding.UTF8.GetString(firstBytes);
             // The first four bytes are either a text tag beginning "RG" plus a two-digit version,
             // or already the first float sample of a headerless file.
             if (textHeader.Substring(0, 2) == "RG")
             {
-                string format = textHeader.Substring(0, 2);
                 // Convert.ToInt16 throws when the two characters after "RG" are not digits.
                 int version = Convert.ToInt16(textHeader.Substring(2, 2));
                 // Version 3 and later store this leading field as eight bytes, earlier versions as
@@ -75,16 +74,16 @@ namespace BrileLix.Math.WaveFiles
                 // Sample rate is the inverse of the time step; a step of 1e-6 s gives 1,000,000,
                 // which is a multiple of 100 and kept as is, while a step of 3e-6 s gives
                 // 333,333.3, then 333,334.3 after the +1, floored to 333,334.
-                double sampleData = 1.0 / timeStep;
-                if (sampleData % 100 != 0)
-                    sampleData += 1;
-                waveData.Head.SampleRate = System.Math.Floor(sampleData);
+                double sampleRate = 1.0 / timeStep;
+                if (sampleRate % 100 != 0)
+                    sampleRate += 1;
+                waveData.Head.SampleRate = System.Math.Floor(sampleRate);
             }
             else
             {
                 // A headerless file has no tag, so the four bytes already read are the first
                 // sample and must be kept.
-                datas.Add(BitConverter.ToSingle(lengthBuffer, 0));
+                datas.Add(BitConverter.ToSingle(firstBytes, 0));
                 dataCount -= 4;
                 // The remaining bytes are whole floats; for example a 4,004-byte file gives 1 +
                 // 1,000 samples, and any trailing one to three bytes are ignored.
@@ -150,7 +149,7 @@ namespace BrileLix.Math.WaveFiles
                     short waveValue = reader.ReadInt16();
                     // Dividing by 32767 maps the signed 16-bit range to about -1.0 to +1.0; -32768
                     // gives slightly under -1.0.
-                    datas.Add((float)((float)waveValue / 32767.0));
+                    datas.Add((float)(waveValue / 32767.0));
                 }
                 reader.Close();
             }
@@ -196,11 +195,11 @@ namespace BrileLix.Math.WaveFiles
             else
             {
                 waveData.Head.ExtendData8 = "u16";
-                byte[] rs = reader.ReadBytes(4);
+                byte[] nextBytes = reader.ReadBytes(4);
                 // BitConverter.ToString formats bytes as hex pairs joined by "-": the header's
                 // 16-bit words 1 and 0 read "01-00" and "00-00".
-                string head0 = BitConverter.ToString(rs, 0, 2);
-                string head1 = BitConverter.ToString(rs, 2, 2);
+                string head0 = BitConverter.ToString(nextBytes, 0, 2);
+                string head1 = BitConverter.ToString(nextBytes, 2, 2);
                 if (head0 == "01-00" && head1 == "00-00") //数字源有一个48字节的数据头
                 {
                     reader.ReadBytes(24);
@@ -216,8 +215,8 @@ namespace BrileLix.Math.WaveFiles
                     // kept in order.
                     datas.Add(BitConverter.ToUInt16(textHeader, 0));
                     datas.Add(BitConverter.ToUInt16(textHeader, 2));
-                    datas.Add(BitConverter.ToUInt16(rs, 0));
-                    datas.Add(BitConverter.ToUInt16(rs, 2));
+                    datas.Add(BitConverter.ToUInt16(nextBytes, 0));
+                    datas.Add(BitConverter.ToUInt16(nextBytes, 2));
                     num -= 8;
                 }
                 // num / 2 drops an odd final byte.
@@ -240,7 +239,6 @@ namespace BrileLix.Math.WaveFiles
             WaveFileData waveData = new WaveFileData();
             waveData.Head = new FileHead();
             List<float> datas = new List<float>();
-            datas = new List<float>();
             using (StreamReader sr = new StreamReader(fileTotalPath))
             {
                 // A first line starting with "RIGOL:" marks the 15-line header written by
@@ -312,7 +310,6 @@ namespace BrileLix.Math.WaveFiles
             WaveFileData waveData = new WaveFileData();
             waveData.Head = new FileHead();
             List<float> datas = new List<float>();
-            datas = new List<float>();
             using (StreamReader sr = new StreamReader(fileTotalPath))
             {
                 string lineTitle = sr.ReadLine();
@@ -320,7 +317,7 @@ namespace BrileLix.Math.WaveFiles
                 {
                     bool isMultiSource = false; // 是否为多源数据源（两列数据以上），eg: 含X列数据即判定为多列数据
                     double waveStartTime = 0;
-                    double sampleRate = -1;
+                    double timeStep = -1;
                     bool isNumberWave = false;
                     // The first line decides the layout: a RIGOL header, a two-column "X" header,
                     // a "Time(s)" header, or a single line carrying start time and increment.
@@ -347,7 +344,7 @@ namespace BrileLix.Math.WaveFiles
                             }
                             else
                             {
-                                var str = sr.ReadLine();
+                                sr.ReadLine();
                             }
                         }
                     }
@@ -363,7 +360,7 @@ namespace BrileLix.Math.WaveFiles
                             if (lineTitle != null && lineTitle.Split(',').Count() == 4)
                             {
                                 waveStartTime = Convert.ToDouble(lineTitle.Split(',')[2]);
-                                sampleRate = Convert.ToDouble(lineTitle.Split(",")[3]);
+                                timeStep = Convert.ToDouble(lineTitle.Split(",")[3]);
                             }
                             isMultiSource = true;
                         }
@@ -377,11 +374,11 @@ namespace BrileLix.Math.WaveFiles
                             }
                             else
                             {
-                                TryGetCsvInc(lineTitle, out waveStartTime, out sampleRate);
+                                TryGetCsvInc(lineTitle, out waveStartTime, out timeStep);
                             }
                             isMultiSource = true;
                         }
-                        else if (!TryGetCsvInc(lineTitle, out waveStartTime, out sampleRate)
+                        else if (!TryGetCsvInc(lineTitle, out waveStartTime, out timeStep)
                             && float.TryParse(titles[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float firstValue))
                         {
                             // A file without a header starts with its first sample.
@@ -391,8 +388,8 @@ namespace BrileLix.Math.WaveFiles
                     // num counts every line read after the header, including lines for which no
                     // sample is added.
                     int num = 0;
-                    float time0 = 0;
-                    float time2 = 0;
+                    float firstTime = 0;
+                    float lastTime = 0;
                     while (!sr.EndOfStream)
                     {
                         num++;
@@ -405,7 +402,7 @@ namespace BrileLix.Math.WaveFiles
                                 // Multi-column rows keep column 0 as time and column 1 as the
                                 // value; other columns are dropped. Numbers use the invariant
                                 // culture, as the writer does.
-                                time2 = Convert.ToSingle(lineSplit[0], CultureInfo.InvariantCulture);
+                                lastTime = Convert.ToSingle(lineSplit[0], CultureInfo.InvariantCulture);
                                 datas.Add(Convert.ToSingle(lineSplit[1], CultureInfo.InvariantCulture));
                             }
                             else
@@ -414,7 +411,7 @@ namespace BrileLix.Math.WaveFiles
                             }
                             if (num == 1)
                             {
-                                time0 = time2;
+                                firstTime = lastTime;
                             }
                         }
                     }
@@ -422,18 +419,17 @@ namespace BrileLix.Math.WaveFiles
                     {
                         // The mean time step over the whole file; for example times 0 to 0.999
                         // over 1,000 rows give 0.001. A file with one data row divides by zero.
-                        sampleRate =  (time2 - time0) / (num - 1); ;
+                        timeStep =  (lastTime - firstTime) / (num - 1);
                     }
-                    // Despite its name, sampleRate holds the time step here; zero or a negative
-                    // value leaves Head.SampleRate unset.
-                    if (sampleRate > 0)
+                    // Zero or a negative time step leaves Head.SampleRate unset.
+                    if (timeStep > 0)
                     {
                         // Cast to long before the %100 check, so a step of 3e-6 gives 333,333 and
                         // then 333,334.
-                        double sampleData = (long)(1.0 / sampleRate);
-                        if (sampleData%100 != 0)
-                            sampleData += 1;
-                        waveData.Head.SampleRate = sampleData;
+                        double sampleRate = (long)(1.0 / timeStep);
+                        if (sampleRate%100 != 0)
+                            sampleRate += 1;
+                        waveData.Head.SampleRate = sampleRate;
                     }
                 }
             }
@@ -488,14 +484,12 @@ namespace BrileLix.Math.WaveFiles
             // filePath is a directory; each .wfm file inside it is opened and closed but not
             // parsed, so both output lists are always empty.
             List<string> fileTotalPath = Common.Utility.WaveFileUtil.GetFileTotalPath(filePath, Common.Enums.FileType.WFM);
-            List<string> lines = new List<string>();
             if (fileTotalPath != null && fileTotalPath.Count() > 0)
             {
                 foreach (var item in fileTotalPath)
                 {
                     FileStream fs = File.Open(item, FileMode.Open, FileAccess.Read, FileShare.None);
                     BinaryReader reader = new BinaryReader(fs);
-                    int num = (int)fs.Length;
                     reader.Close();
                 }                
             }
