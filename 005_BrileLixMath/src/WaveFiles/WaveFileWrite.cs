@@ -110,13 +110,11 @@ namespace BrileLix.Math.WaveFiles
             if (saveFileHeader)
             {
                 System.Text.Encoding utf8 = System.Text.Encoding.UTF8;
-                byte[] bytes = new byte[5];
-                // GetBytes replaces the array made above; writing five bytes matches the four-byte
-                // tag plus one skipped byte that ReadDataFromRAF expects.
-                bytes = utf8.GetBytes("RIGOL");
+                // Writing five bytes matches the four-byte tag plus one skipped byte that
+                // ReadDataFromRAF expects.
+                byte[] bytes = utf8.GetBytes("RIGOL");
                 binaryWriter.Write(bytes, 0, 5);//0-4 "RIGOL" 5 bytes
 
-                bytes = new byte[3];
                 // Type must encode to at least three bytes or Write throws; only the first three
                 // bytes are written.
                 bytes = utf8.GetBytes(fileHead.Type);
@@ -132,14 +130,14 @@ namespace BrileLix.Math.WaveFiles
                 // The header is always 61 bytes (5+3+8+4+1+8+4+32), whatever this length field
                 // says.
                 binaryWriter.Write(15);//29-32 FileHead Length 4 bytes
-                binaryWriter.Write((int)0);//33-36 4 bytes
-                binaryWriter.Write((int)0);
-                binaryWriter.Write((int)0);
-                binaryWriter.Write((int)0);
-                binaryWriter.Write((int)0);
-                binaryWriter.Write((int)0);
-                binaryWriter.Write((int)0);
-                binaryWriter.Write((int)0);
+                binaryWriter.Write(0);//33-36 4 bytes
+                binaryWriter.Write(0);
+                binaryWriter.Write(0);
+                binaryWriter.Write(0);
+                binaryWriter.Write(0);
+                binaryWriter.Write(0);
+                binaryWriter.Write(0);
+                binaryWriter.Write(0);
             }
             //写入数据
             foreach (float value in datas)
@@ -167,11 +165,9 @@ namespace BrileLix.Math.WaveFiles
             if (saveFileHeader)
             {
                 System.Text.Encoding utf8 = System.Text.Encoding.UTF8;
-                byte[] bytes = new byte[5];
-                bytes = utf8.GetBytes("RIGOL");
+                byte[] bytes = utf8.GetBytes("RIGOL");
                 binaryWriter.Write(bytes, 0, 5);//0-4 "RIGOL" 5 bytes
 
-                bytes = new byte[3];
                 bytes = utf8.GetBytes(fileHead.Type);
                 binaryWriter.Write(bytes, 0, 3);//5-7 "Arb" 3 bytes
 
@@ -181,14 +177,14 @@ namespace BrileLix.Math.WaveFiles
                 binaryWriter.Write(string.IsNullOrEmpty(fileHead.Mode) ? (byte)0 : utf8.GetBytes(fileHead.Mode)[0]);//20
                 binaryWriter.Write(fileHead.SampleRate);//21-28 SampleRate 8 bytes
                 binaryWriter.Write(15);//29-32 FileHead Length 4 bytes
-                binaryWriter.Write((int)0);//33-36 4 bytes
-                binaryWriter.Write((int)0);
-                binaryWriter.Write((int)0);
-                binaryWriter.Write((int)0);
-                binaryWriter.Write((int)0);
-                binaryWriter.Write((int)0);
-                binaryWriter.Write((int)0);
-                binaryWriter.Write((int)0);
+                binaryWriter.Write(0);//33-36 4 bytes
+                binaryWriter.Write(0);
+                binaryWriter.Write(0);
+                binaryWriter.Write(0);
+                binaryWriter.Write(0);
+                binaryWriter.Write(0);
+                binaryWriter.Write(0);
+                binaryWriter.Write(0);
             }
             // ARB格式固定为2Vpp格式，否则不会修改幅度参数
             double amplitude = fileHead.Amp;
@@ -201,14 +197,14 @@ namespace BrileLix.Math.WaveFiles
             {
                 // PA500方波数据及功能验证用方波数据单位为Vpp，这一步负责换算成ARB格式
 
-                double flt = (2 * value / amplitude) * 32767;
+                double scaled = (2 * value / amplitude) * 32767;
                 // Value 2*v/amp is scaled to 16 bits; with amp 2, v = 1 gives 32767. Clamping
                 // stops overflow wrapping in the short cast, which truncates toward zero.
-                if (flt > 32767)
-                    flt = 32767;
-                if (flt < -32768)
-                    flt = -32768;
-                short writeValue = (short)flt;
+                if (scaled > 32767)
+                    scaled = 32767;
+                if (scaled < -32768)
+                    scaled = -32768;
+                short writeValue = (short)scaled;
                 binaryWriter.Write(writeValue);
             }
             binaryWriter.Close();
