@@ -14,12 +14,12 @@ namespace BrileLix.Math.Algorithms
         /// 将中缀表达式转为后缀表达式
         /// </summary>
         /// <param name="exp">中缀表达式</param>
-        /// <param name="m_tokens">后缀表达式</param>
-        public static bool InfixToPostfix(string exp, ref Stack<Object> m_tokens)
+        /// <param name="tokens">后缀表达式</param>
+        public static bool InfixToPostfix(string exp, ref Stack<Object> tokens)
         {
             // The caller's stack is cleared before any check, so a false return always leaves it
             // empty.
-            m_tokens.Clear();
+            tokens.Clear();
             // A blank or whitespace-only formula is rejected before bracket matching.
             if (exp.Trim() == "")
             {
@@ -45,11 +45,10 @@ namespace BrileLix.Math.Algorithms
             Stack<Object> s = new Stack<Object>();
             Stack<Operator> o = new Stack<Operator>();
             OperatorType optype = OperatorType.ERR;
-            string oper = "";
+            string operandText = "";
             string token = "";
             int index = 0;
 
-            index = FormulaUtil.FindOperator(exp, "");
             // "@" marks the end of the text, so the last operand is flushed and the remaining
             // operators are emptied in the "@" branch.
             exp = exp + "@";
@@ -58,11 +57,11 @@ namespace BrileLix.Math.Algorithms
                 index = FormulaUtil.FindOperator(exp, "");
                 // Text before the operator is the operand; it is empty when two operators or
                 // brackets are adjacent, and then nothing is pushed.
-                oper = exp.Substring(0, index).Trim();
+                operandText = exp.Substring(0, index).Trim();
                 token = exp.Substring(index, 1);
 
-                if (oper != "")
-                    s.Push(new Operand(oper));
+                if (operandText != "")
+                    s.Push(new Operand(operandText));
 
                 if (token == "@")
                 {
@@ -150,11 +149,11 @@ namespace BrileLix.Math.Algorithms
                 }
             }
 
-            // s holds the postfix sequence with the last token on top; reversing it into m_tokens
+            // s holds the postfix sequence with the last token on top; reversing it into tokens
             // puts the first token on top. For "1+2*3", s holds 1 2 3 * + from bottom to top, and
-            // m_tokens pops 1 first.
+            // tokens pops 1 first.
             while (s.Count > 0)
-                m_tokens.Push(s.Pop());
+                tokens.Push(s.Pop());
 
             return true;
         }
@@ -171,7 +170,6 @@ namespace BrileLix.Math.Algorithms
 
             Object result = null;
             Stack<Operand> tmp_stack = new Stack<Operand>();
-            Stack<Object> rev_stack = new Stack<Object>();
             // Enumerating a Stack runs from top to bottom, which is postfix order here because of
             // the reversal in InfixToPostfix.
             foreach (Object i in expression)
@@ -191,7 +189,7 @@ namespace BrileLix.Math.Algorithms
                         OperatorType type = ((Operator)i).Type;
                         if (tmp_stack.Count < (type == OperatorType.POW || (type >= OperatorType.MUL && type <= OperatorType.SUB) ? 2 : 1))
                             return null;
-                        switch (((Operator)i).Type)
+                        switch (type)
                         {
                             case OperatorType.POW:
                                 // The first pop is the right-hand operand and the second pop the
@@ -304,7 +302,7 @@ namespace BrileLix.Math.Algorithms
                                     // Zero and negative arguments throw instead of returning
                                     // negative infinity or NaN.
                                     if (dl_val > 0)
-                                        tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Log10(double.Parse(dl_val.ToString()))));
+                                        tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Log10(dl_val)));
                                     else
                                         throw new Exception("公式错误");
                                 }
@@ -459,7 +457,7 @@ namespace BrileLix.Math.Algorithms
                                     double dl_val = double.Parse(l_oper.Value.ToString());
                                     // Arguments outside [-1, 1] throw instead of producing NaN.
                                     if (dl_val >= -1 && dl_val <= 1)
-                                        tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Asin(double.Parse(dl_val.ToString()))));
+                                        tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Asin(dl_val)));
                                     else
                                         throw new Exception("公式错误");
                                 }
@@ -475,7 +473,7 @@ namespace BrileLix.Math.Algorithms
                                 {
                                     double dl_val = double.Parse(l_oper.Value.ToString());
                                     if (dl_val >= -1 && dl_val <= 1)
-                                        tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Acos(double.Parse(dl_val.ToString()))));
+                                        tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Acos(dl_val)));
                                     else
                                         throw new Exception("公式错误");
                                 }

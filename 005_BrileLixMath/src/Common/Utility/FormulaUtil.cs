@@ -29,15 +29,15 @@ namespace BrileLix.Math.Common.Utility
         }
 
         /// <summary>
-        /// Despite the name this splits a string into a stack, and pushing reverses the order, so
-        /// the last token is on top; tokens stay strings, not Operand or Operator.
+        /// Splits a string into a stack, and pushing reverses the order, so the last token is on
+        /// top; tokens stay strings, not Operand or Operator.
         /// </summary>
-        public static Stack<object> StackToString(string stringExpression, string separator)
+        public static Stack<object> StringToStack(string stringExpression, string separator)
         {
             Stack<object> stackExpression = new Stack<object>();
-            string[] val = stringExpression.Split(separator);
-            foreach (string v in val)
-                stackExpression.Push(v);
+            string[] tokens = stringExpression.Split(separator);
+            foreach (string token in tokens)
+                stackExpression.Push(token);
             return stackExpression;
         }
 
