@@ -194,94 +194,94 @@ namespace BrileLix.Math.Algorithms
                             case OperatorType.POW:
                                 // The first pop is the right-hand operand and the second pop the
                                 // left, so "2 3 ^" computes Pow(2, 3) = 8.
-                                Operand l_oper = tmp_stack.Pop();
                                 Operand r_oper = tmp_stack.Pop();
+                                Operand l_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value) && Operand.IsNumber(r_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Pow(double.Parse(r_oper.Value.ToString()), double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value) && Operand.IsNumber(l_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Pow(double.Parse(l_oper.Value.ToString()), double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("乘方运算的两个操作数必须均为数字");
 
                                 break;
                             case OperatorType.MUL:
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
                                 // Operand order matters for "-", "/", "%" and "^": "8 2 /" gives 8
                                 // / 2 = 4.
-                                r_oper = tmp_stack.Pop();
+                                l_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value) && Operand.IsNumber(r_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, double.Parse(r_oper.Value.ToString()) * double.Parse(l_oper.Value.ToString())));
+                                if (Operand.IsNumber(r_oper.Value) && Operand.IsNumber(l_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, double.Parse(l_oper.Value.ToString()) * double.Parse(r_oper.Value.ToString())));
                                 else
                                     throw new Exception("乘运算的两个操作数必须均为数字");
 
                                 break;
                             case OperatorType.DIV:
-                                l_oper = tmp_stack.Pop();
                                 r_oper = tmp_stack.Pop();
+                                l_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value) && Operand.IsNumber(r_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, double.Parse(r_oper.Value.ToString()) / double.Parse(l_oper.Value.ToString())));
+                                if (Operand.IsNumber(r_oper.Value) && Operand.IsNumber(l_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, double.Parse(l_oper.Value.ToString()) / double.Parse(r_oper.Value.ToString())));
                                 else
                                     throw new Exception("除运算的两个操作数必须均为数字");
 
                                 break;
                             case OperatorType.MOD:
-                                l_oper = tmp_stack.Pop();
                                 r_oper = tmp_stack.Pop();
+                                l_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value) && Operand.IsNumber(r_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, double.Parse(r_oper.Value.ToString()) % double.Parse(l_oper.Value.ToString())));
+                                if (Operand.IsNumber(r_oper.Value) && Operand.IsNumber(l_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, double.Parse(l_oper.Value.ToString()) % double.Parse(r_oper.Value.ToString())));
                                 else
                                     throw new Exception("余运算的两个操作数必须均为数字");
 
                                 break;
                             case OperatorType.ADD:
-                                l_oper = tmp_stack.Pop();
                                 r_oper = tmp_stack.Pop();
+                                l_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value) && Operand.IsNumber(r_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, double.Parse(r_oper.Value.ToString()) + double.Parse(l_oper.Value.ToString())));
+                                if (Operand.IsNumber(r_oper.Value) && Operand.IsNumber(l_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, double.Parse(l_oper.Value.ToString()) + double.Parse(r_oper.Value.ToString())));
                                 else
                                     throw new Exception("加运算的两个操作数必须均为数字");
 
                                 break;
                             case OperatorType.SUB:
-                                l_oper = tmp_stack.Pop();
                                 r_oper = tmp_stack.Pop();
+                                l_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value) && Operand.IsNumber(r_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, double.Parse(r_oper.Value.ToString()) - double.Parse(l_oper.Value.ToString())));
+                                if (Operand.IsNumber(r_oper.Value) && Operand.IsNumber(l_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, double.Parse(l_oper.Value.ToString()) - double.Parse(r_oper.Value.ToString())));
                                 else
                                     throw new Exception("减运算的两个操作数必须均为数字");
 
                                 break;
                             case OperatorType.TAN:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Tan(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Tan(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("正切运算的1个操作数必须均为弧度数字");
 
                                 break;
                             case OperatorType.EXP:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Exp(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Exp(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("指数函数运算的1个操作数必须均为数字");
 
                                 break;
                             case OperatorType.SQRT:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
+                                if (Operand.IsNumber(r_oper.Value))
                                 {
-                                    double dl_val = double.Parse(l_oper.Value.ToString());
+                                    double dl_val = double.Parse(r_oper.Value.ToString());
                                     // A negative argument throws instead of returning NaN.
                                     if (dl_val >= 0)
                                         tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Sqrt(dl_val)));
@@ -294,11 +294,11 @@ namespace BrileLix.Math.Algorithms
                                 break;
                             case OperatorType.LOG:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
+                                if (Operand.IsNumber(r_oper.Value))
                                 {
-                                    double dl_val = double.Parse(l_oper.Value.ToString());
+                                    double dl_val = double.Parse(r_oper.Value.ToString());
                                     // Zero and negative arguments throw instead of returning
                                     // negative infinity or NaN.
                                     if (dl_val > 0)
@@ -312,14 +312,14 @@ namespace BrileLix.Math.Algorithms
                                 break;
                             case OperatorType.LOG2:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
+                                if (Operand.IsNumber(r_oper.Value))
                                 {
                                     // The same positive-argument rule as the base-10 logarithm
                                     // applies here.
-                                    if (double.Parse(l_oper.Value.ToString()) > 0)
-                                        tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Log(double.Parse(l_oper.Value.ToString()), 2)));
+                                    if (double.Parse(r_oper.Value.ToString()) > 0)
+                                        tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Log(double.Parse(r_oper.Value.ToString()), 2)));
                                     else
                                         throw new Exception("公式错误");
                                 }
@@ -329,12 +329,12 @@ namespace BrileLix.Math.Algorithms
                                 break;
                             case OperatorType.LN:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
+                                if (Operand.IsNumber(r_oper.Value))
                                 {
-                                    if (double.Parse(l_oper.Value.ToString()) > 0)
-                                        tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Log(double.Parse(l_oper.Value.ToString()))));
+                                    if (double.Parse(r_oper.Value.ToString()) > 0)
+                                        tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Log(double.Parse(r_oper.Value.ToString()))));
                                     else
                                         throw new Exception("公式错误");
                                 }
@@ -344,117 +344,117 @@ namespace BrileLix.Math.Algorithms
                                 break;
                             case OperatorType.INT:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
                                 // Truncate rounds toward zero (-2.7 gives -2), unlike FLOOR below,
                                 // which gives -3.
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Truncate(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Truncate(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("取整函数运算的1个操作数必须均为数字");
 
                                 break;
                             case OperatorType.FLOOR:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Floor(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Floor(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("取整函数运算的1个操作数必须均为数字");
 
                                 break;
                             case OperatorType.CEIL:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Ceiling(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Ceiling(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("取整函数运算的1个操作数必须均为数字");
 
                                 break;
                             case OperatorType.ABS:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Abs(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Abs(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("绝对值函数运算的1个操作数必须均为数字");
 
                                 break;
                             case OperatorType.SIGN:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
                                 // Math.Sign returns an int (-1, 0 or 1); a NaN argument makes it
                                 // throw ArithmeticException.
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Sign(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Sign(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("符号函数运算的1个操作数必须均为数字");
 
                                 break;
                             case OperatorType.SIN:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Sin(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Sin(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("正弦运算的1个操作数必须均为弧度数字");
 
                                 break;
                             case OperatorType.COS:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Cos(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Cos(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("余弦运算的1个操作数必须均为弧度数字");
 
                                 break;
                             case OperatorType.SEC:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
                                 // No domain check: near Cos = 0 the result becomes very large or
                                 // infinite rather than an error.
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, 1 / System.Math.Cos(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, 1 / System.Math.Cos(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("正割运算的1个操作数必须均为角度数字");
 
                                 break;
                             case OperatorType.CSC:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, 1 / System.Math.Sin(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, 1 / System.Math.Sin(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("余割运算的1个操作数必须均为角度数字");
 
                                 break;
                             case OperatorType.COT:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, 1 / System.Math.Tan(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, 1 / System.Math.Tan(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("余切运算的1个操作数必须均为角度数字");
 
                                 break;
                             case OperatorType.ASIN:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
+                                if (Operand.IsNumber(r_oper.Value))
                                 {
-                                    double dl_val = double.Parse(l_oper.Value.ToString());
+                                    double dl_val = double.Parse(r_oper.Value.ToString());
                                     // Arguments outside [-1, 1] throw instead of producing NaN.
                                     if (dl_val >= -1 && dl_val <= 1)
                                         tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Asin(dl_val)));
@@ -467,11 +467,11 @@ namespace BrileLix.Math.Algorithms
                                 break;
                             case OperatorType.ACOS:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
+                                if (Operand.IsNumber(r_oper.Value))
                                 {
-                                    double dl_val = double.Parse(l_oper.Value.ToString());
+                                    double dl_val = double.Parse(r_oper.Value.ToString());
                                     if (dl_val >= -1 && dl_val <= 1)
                                         tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Acos(dl_val)));
                                     else
@@ -483,40 +483,40 @@ namespace BrileLix.Math.Algorithms
                                 break;
                             case OperatorType.ATAN:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Atan(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Atan(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("反正切运算的1个操作数必须均为角度数字");
 
                                 break;
                             case OperatorType.SINH:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Sinh(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Sinh(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("双曲正弦运算的1个操作数必须均为角度数字");
 
                                 break;
                             case OperatorType.COSH:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Cosh(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Cosh(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("双曲余弦运算的1个操作数必须均为角度数字");
 
                                 break;
                             case OperatorType.TANH:
 
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
-                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Tanh(double.Parse(l_oper.Value.ToString()))));
+                                if (Operand.IsNumber(r_oper.Value))
+                                    tmp_stack.Push(new Operand(OperandType.NUMBER, System.Math.Tanh(double.Parse(r_oper.Value.ToString()))));
                                 else
                                     throw new Exception("双曲正切运算的1个操作数必须均为角度数字");
 
@@ -524,9 +524,9 @@ namespace BrileLix.Math.Algorithms
                             default:
                                 // An unlisted operator uses one operand and leaves 0 when that
                                 // operand is numeric; otherwise the operand is dropped.
-                                l_oper = tmp_stack.Pop();
+                                r_oper = tmp_stack.Pop();
 
-                                if (Operand.IsNumber(l_oper.Value))
+                                if (Operand.IsNumber(r_oper.Value))
                                     tmp_stack.Push(new Operand(OperandType.NUMBER, 0));
 
                                 break;
